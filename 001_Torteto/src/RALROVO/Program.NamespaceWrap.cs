@@ -100,7 +100,7 @@ namespace ralrovo {
         Komut = new RALROVO.Komut.HareketResmiCek(
           args[1], //PDKSHareketId
           DateTime.ParseExact(args[2], "yyyy-MM-dd_HH-mm-ss", null), //HareketZamani
-          args[3] == "1" ? GirisCikisTuru.GIRIS : GirisCikisTuru.CIKIS, //HareketTuru 
+          args[3] == "1" ? GirisCikisTuru.Giris : GirisCikisTuru.Cikis, //HareketTuru 
           Path.Combine(Uygulama.VeritabaniKlasoru, "HareketResimleri"), //DestinationFolder
           Veritabani.TerminalAyarlariniGetir(Convert.ToInt32(Uygulama.TerminalNo))
         );

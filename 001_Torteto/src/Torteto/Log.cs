@@ -6,12 +6,6 @@ using System.Text;
 
 namespace Torteto
 {
-    public interface ILog
-    {
-        int HataSayisi();
-        void LogTut(string Mesaj, Exception Hata = null);
-    }
-
     public abstract class Log
     {
         #region HataSay(string DosyaYolu, string DosyaEki)

@@ -154,7 +154,7 @@ namespace RALROVO.Komut
         {
             // These are OpenCV property and value pairs that limit opening and reading the stream
             // to 5000 ms each, so a dead camera cannot block the caller indefinitely.
-            int[] liste = new int[4] { (int)VideoCaptureProperties.OpenTimeoutMsec, 5000, (int)VideoCaptureProperties.ReadTimeoutMsec, 5000 };
+            int[] liste = new int[4] { 53 /* OpenTimeoutMsec */, 5000, 54 /* ReadTimeoutMsec */, 5000 };
             using (var videoCapture = new VideoCapture($"rtsp://{KameraAyarlari.KullaniciAdi}:{KameraAyarlari.Sifre}@{KameraAyarlari.IP}:{KameraAyarlari.Port}/h264", VideoCaptureAPIs.FFMPEG, liste))
             {
                 if (!videoCapture.IsOpened())

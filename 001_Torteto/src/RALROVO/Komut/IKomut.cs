@@ -6,7 +6,7 @@ namespace RALROVO.Komut
     public interface IKomut
     {
         void Calistir();
-        void LogServisi(Torteto.ILog Log);
-        void IsletimSistemiServisi(Torteto.IIsletimSistemi isletimSistemi);
+        void LogServisi(global::Torteto.ILog Log);
+        void IsletimSistemiServisi(global::Torteto.IIsletimSistemi isletimSistemi);
     }
 }

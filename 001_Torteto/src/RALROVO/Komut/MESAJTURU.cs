@@ -23,6 +23,8 @@ namespace RALROVO.Komut
         [Description("YOKLAMA")]
         YOKLAMA,
         [Description("BİLİNMİYOR")]
-        BILINMIYOR
+        BILINMIYOR,
+        [Description("SAATLİ YOKLAMA GELMEYENLER")]
+        GELMEYENLER_SAATLIYOKLAMA
     }
 }

@@ -1,4 +1,3 @@
-using RALROVO.Properties;
 using Torteto;
 using System;
 using System.Collections.Generic;

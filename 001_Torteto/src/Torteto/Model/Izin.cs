@@ -37,7 +37,7 @@ namespace Torteto.Model
                 ID = Kayit.GetString("ID", ""),
                 KayitNo = Kayit.GetString("KAYITNO", ""),
                 KurumID = Kayit.GetString("KURUMID", ""),
-                Turu = Kayit.GetString("TURU", "") == "evci" ? IzinTuru.Evci : IzinTuru.Ozel,
+                Turu = Kayit.GetString("TURU", "") == "evci" ? IzinTuru.Evci : IzinTuru.Izin,
             };
 
             // A start or end that does not parse stays null, so an unreadable date leaves that end

@@ -91,7 +91,7 @@ namespace Torteto.Model
                 UcuncuSahisSMSGonder = Kayit.GetString("VELI3SMSGONDER", "").Trim(),
                 Veli = Kayit.GetString("VELI", "").Trim(),
                 Yatili = Kayit.GetString("YATILI", "").Trim() == "1",
-                SonHareketYonu = Kayit.GetString("VELI3SMSGONDER", "").Trim() == "GİRİŞ" ? GirisCikisTuru.Giris : GirisCikisTuru.Cikis
+                SonHareketYonu = Kayit.GetString("SONHAREKETYONU", "").Trim() == "GİRİŞ" ? GirisCikisTuru.Giris : GirisCikisTuru.Cikis
             };
 
             // Parsed as a time of day only; if it fails, SonHareketZamani stays null.
