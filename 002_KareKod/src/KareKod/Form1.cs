@@ -31,7 +31,7 @@ namespace KareKod
         readonly string TerminalIniYolu;
         string[] TerminalBilgileri;
 
-        Veritabani Veritabani;
+        VeritabaniServisi Veritabani;
 
         string KurumID = "";
         string VeritabaniYolu = "";
@@ -39,7 +39,7 @@ namespace KareKod
         string TerminalTuru { get; set; } = "KT";
         static string text = "KAREKOD BULUNDU";
         System.Drawing.Size sizeOfText = TextRenderer.MeasureText(text, new Font("Arial", 9, FontStyle.Regular));
-        Sunucu Sunucu;
+        SunucuServisi Sunucu;
 
         public Form1(string[] param)
         {
@@ -53,7 +53,7 @@ namespace KareKod
             if(TerminalBilgileri.Length > 1)
                 TerminalNumarasi = TerminalBilgileri[1].Replace("\"","");
 
-            Log = new LogRalrovo(AppContext.BaseDirectory); 
+            Log = new LogRALROVO(AppContext.BaseDirectory); 
             Log.LogTut("Uygulama başladı: karekod.exe " + String.Join(" ", param));
 
             if (ProgramCalisiyormu("YemekhaneGecisTerminali.exe"))
@@ -66,7 +66,7 @@ namespace KareKod
             }
 
             string DBPath = VeritabaniYolu != "" ? Path.GetDirectoryName(VeritabaniYolu) : "";
-            Veritabani = new Veritabani(DBPath.Contains("\\\\") ? DBPath.Substring(2, DBPath.IndexOf("\\", 2)-2) : "localhost", TerminalTuru == "BP" ? "vtkartligecis" : "vtkapi", TerminalNumarasi);
+            Veritabani = new VeritabaniServisi(DBPath.Contains("\\\\") ? DBPath.Substring(2, DBPath.IndexOf("\\", 2)-2) : "localhost", TerminalTuru == "BP" ? "vtkartligecis" : Ayarlar.VeritabaniAdi, Ayarlar.VeritabaniKullaniciAdi, Ayarlar.VeritabaniSifre, DBPath) { TerminalNo = TerminalNumarasi };
             
             KurumID = Veritabani.KurumID();
             while (KurumID == "")
@@ -75,7 +75,7 @@ namespace KareKod
                 KurumID = Veritabani.KurumID();
             }
 
-            Sunucu = new Sunucu(Log);
+            Sunucu = new SunucuServisi(Ayarlar.SQLPHPURL, new KriptoServisi(Ayarlar.SifrelemeAnahtari)) { Log = Log };
             Sunucu.SoketApiAktif = Sunucu.WebSoketAPIAktif();
 
             if (param == null || param.Length == 0)
@@ -314,7 +314,7 @@ namespace KareKod
                 var guid = Guid.NewGuid();
 
                 var writer = new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE };
-                var stringToEncode = guid.ToString().Replace("-", "") + " " + KurumID == "" ? "0" : KurumID + " " + TerminalNumarasi + " " + TerminalTuru + " " + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
+                var stringToEncode = guid.ToString().Replace("-", "") + " " + (KurumID == "" ? "0" : KurumID) + " " + TerminalNumarasi + " " + TerminalTuru + " " + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
 
                 ZXing.Common.BitMatrix bitMatrix = writer.Encode(Sifreleme.QRSifrele(stringToEncode));
 
@@ -434,6 +434,7 @@ namespace KareKod
             if (!ProgramCalisiyormu("KapiKontrolTerminali.exe") && !ProgramCalisiyormu("YemekhaneGecisTerminali.exe"))
             {
                 Log.LogTut("KapiKontrolTerminali.exe veya YemekhaneGecisTerminali.exe çalışmıyor. karekod.exe kapatılıyor...");
+                Environment.Exit(0);
             }
         }
     }
