@@ -168,9 +168,8 @@ namespace ralrovo {
         Komut = new RALROVO.Komut.YenidenBaslat();
         break;
       case "servis-programi-guncelle":
-        // args[1] is read before ?? applies, so a missing argument throws rather than falling back
-        // to "".
-        Komut = new RALROVO.Komut.ServisProgramiGuncelle(args[1] ?? "", Sunucu, Bilgisayar);
+        // A missing program name falls back to "".
+        Komut = new RALROVO.Komut.ServisProgramiGuncelle(args.ElementAtOrDefault(1) ?? "", Sunucu, Bilgisayar);
         break;
       case "kartokuyucu":
         // args[2] is the reader type, args[1] and args[3] (and args[4] for Vigent) its settings;

@@ -1,9 +1,31 @@
 namespace RALROVO.Komut
 {
-    // ISKELET (issue 6)
+    /// <summary>
+    /// Wakes the monitor or puts it to sleep through the operating-system service.
+    /// </summary>
     class MonitorAcKapat : Komut
     {
-        public MonitorAcKapat(bool ac) { throw new System.NotImplementedException(); }
-        public override void Calistir() { throw new System.NotImplementedException(); }
+        private readonly bool Ac;
+
+        public MonitorAcKapat(bool ac)
+        {
+            Ac = ac;
+        }
+
+        public override void Calistir()
+        {
+            if (IsletimSistemi == null)
+            {
+                LogTut("İşletim sistemi servisi atanmamış at line");
+                return;
+            }
+
+            if (Ac)
+                IsletimSistemi.MonitorAc();
+            else
+                IsletimSistemi.MonitorKapat();
+
+            LogTut(Ac ? "Monitör açıldı" : "Monitör kapatıldı");
+        }
     }
 }

@@ -596,8 +596,8 @@ namespace RALROVO.Komut
         public SQLCalistir(VeritabaniServisi veritabani, string sql)
         {
             Veritabani = veritabani;
-            // The SQL is trimmed once here, so a null sql throws in the constructor.
-            SQL = sql.Trim();
+            // The SQL is trimmed once here; a null sql stays null for Calistir's check.
+            SQL = sql?.Trim();
         }
 
         public override void Calistir()
