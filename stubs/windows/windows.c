@@ -52,6 +52,7 @@ static void Kaydet(const char *Bicim, long a, long b, long c, long d)
 {
     char Yol[4200], Zaman[32];
     time_t Simdi = time(NULL);
+    mkdir(Masaustu(), 0777);
     snprintf(Yol, sizeof Yol, "%s/kayit.txt", Masaustu());
     FILE *f = fopen(Yol, "a");
     if (!f) return;

@@ -20,7 +20,8 @@ namespace RALROVO.Komut
         {
             PortAdi = portAdi;
             ComKontrol = comKontrol;
-            SeriPort = new SerialPort() { PortName = PortAdi, BaudRate = 115200, Parity = Parity.None, StopBits = StopBits.One, DataBits = 8, Handshake = Handshake.None, ReceivedBytesThreshold = 1 };
+            // ReceivedBytesThreshold keeps its default of 1: Mono's setter throws NotImplementedException.
+            SeriPort = new SerialPort() { PortName = PortAdi, BaudRate = 115200, Parity = Parity.None, StopBits = StopBits.One, DataBits = 8, Handshake = Handshake.None };
             // Byte 7 starts at zero and only addresses 0x96 to 0x9D get a value from the switch;
             // any other address sends zero there.
             TurnikeAcEmri = new byte[] { 0x02, 0xff, (byte)comKontrol, 0x05, 0x11, 0x2b, 0x35, 0x00, 0x03 };
