@@ -15,7 +15,7 @@ namespace Torteto
         private string KullaniciAdi { get; }
         private string Sifre { get; }
         private string ApiAdresi { get; } = "http://panel2.evyapanltd.com.tr:9587/";
-        private string GatewayAdresi { get; } = "https://gateway.example/gateway.php";
+        private string GatewayAdresi { get; } = Ayarlar.SMSGatewayURL;
         private HttpClient Istemci { get; } = new HttpClient();
 
         public Evyapan(string kullaniciAdi, string sifre)

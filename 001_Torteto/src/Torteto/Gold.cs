@@ -17,7 +17,7 @@ namespace Torteto
         private string Sifre { get; }
         private HttpClient Istemci { get; } = new HttpClient();
         private string ApiAdresi { get; } = "http://lorsator.goldmesaj.net/api/";
-        private string GatewayAdresi { get; } = "https://gateway.example/gateway.php";
+        private string GatewayAdresi { get; } = Ayarlar.SMSGatewayURL;
 
         public Gold(string kullaniciAdi, string sifre)
         {

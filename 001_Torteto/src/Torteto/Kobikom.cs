@@ -44,7 +44,7 @@ namespace Torteto
                 {
                     this.Log?.LogTut("bizim üzerimizden mesaj gidecek");
                     string giden = "url=" + url + "&header=Content-Type: application/json;charset=UTF-8&content=" + content;
-                    r = Istemci.PostAsync("http://sms-gateway.example/gateway.php", new StringContent(Kripto?.Sifrele(giden) ?? giden, Encoding.UTF8)); 
+                    r = Istemci.PostAsync(Ayarlar.SMSGatewayURL, new StringContent(Kripto?.Sifrele(giden) ?? giden, Encoding.UTF8)); 
                 }
                 else
                 {
@@ -85,7 +85,7 @@ namespace Torteto
                 {
                     this.Log?.LogTut("bizim üzerimizden mesaj gidecek");
                     string giden = "url=" + url + "&header=Content-Type: application/json;charset=UTF-8&content=" + content;
-                    r = Istemci.PostAsync("http://sms-gateway.example/gateway.php", new StringContent(Kripto?.Sifrele(giden) ?? giden, Encoding.UTF8)); 
+                    r = Istemci.PostAsync(Ayarlar.SMSGatewayURL, new StringContent(Kripto?.Sifrele(giden) ?? giden, Encoding.UTF8)); 
                 }
                 else
                 {

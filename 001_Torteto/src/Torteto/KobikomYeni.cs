@@ -47,7 +47,7 @@ namespace Torteto
                 {
                     Log?.LogTut("win7 bizim üzerimizden");
                     string Veri = "url=" + gittigiAdres + "&header=Authorization: BASIC " + API + "|Content-Type: application/json;charset=UTF-8" + "&content=" + gidecekveri;
-                    gonder = Istemci.PostAsync("https://gateway.example/gateway.php", new StringContent(Kripto != null ? Kripto.Sifrele(Veri) : Veri, Encoding.UTF8));
+                    gonder = Istemci.PostAsync(Ayarlar.SMSGatewayURL, new StringContent(Kripto != null ? Kripto.Sifrele(Veri) : Veri, Encoding.UTF8));
                 }
                 else
                 {
@@ -104,7 +104,7 @@ namespace Torteto
                 {
                     Log?.LogTut("win7 bizim üzerimizden");
                     string Veri = "url=" + gittigiAdres + "&header=Authorization: BASIC " + API + "|Content-Type: application/json;charset=UTF-8" + "&content=" + gidecekveri;
-                    gonder = Istemci.PostAsync("https://gateway.example/gateway.php", new StringContent(Kripto != null ? Kripto.Sifrele(Veri) : Veri, Encoding.UTF8));
+                    gonder = Istemci.PostAsync(Ayarlar.SMSGatewayURL, new StringContent(Kripto != null ? Kripto.Sifrele(Veri) : Veri, Encoding.UTF8));
                 }
                 else
                 {

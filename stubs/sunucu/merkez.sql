@@ -1,0 +1,135 @@
+-- Sunucu stand-in'inin merkez veritabanı (merkez). kur.sh vtkapi'den sonra yükler.
+-- Kurumların satır tabloları yerel tabloların aynısıdır (satırlar yerel tabloya 1:1 geçer); parmakizi'ne KURUMID eklenir.
+SET NAMES utf8mb4;
+CREATE TABLE IF NOT EXISTS rehber LIKE vtkapi.rehber;
+CREATE TABLE IF NOT EXISTS kurum LIKE vtkapi.kurum;
+CREATE TABLE IF NOT EXISTS yoklama LIKE vtkapi.yoklama;
+CREATE TABLE IF NOT EXISTS yoklamaeslesme LIKE vtkapi.yoklamaeslesme;
+CREATE TABLE IF NOT EXISTS izin LIKE vtkapi.izin;
+CREATE TABLE IF NOT EXISTS gruplar LIKE vtkapi.gruplar;
+CREATE TABLE IF NOT EXISTS grupayrinti LIKE vtkapi.grupayrinti;
+CREATE TABLE IF NOT EXISTS grupeslesme LIKE vtkapi.grupeslesme;
+CREATE TABLE IF NOT EXISTS siniflar LIKE vtkapi.siniflar;
+CREATE TABLE IF NOT EXISTS subegiriscikis LIKE vtkapi.subegiriscikis;
+CREATE TABLE IF NOT EXISTS eskikartlar LIKE vtkapi.eskikartlar;
+CREATE TABLE IF NOT EXISTS parmakizi LIKE vtkapi.parmakizi;
+ALTER TABLE parmakizi ADD COLUMN IF NOT EXISTS KURUMID VARCHAR(20) NOT NULL DEFAULT '', ADD INDEX IF NOT EXISTS (KURUMID);
+
+-- Terminal.ini'deki kurum kodlarının kurum id'leri
+CREATE TABLE IF NOT EXISTS kurumkodlari (
+  KURUMKODU VARCHAR(30) NOT NULL PRIMARY KEY,
+  KURUMID VARCHAR(20) NOT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Terminal türüne göre bekleyen değişiklikler (WebdenAl: "kurum", "re(123)", "tumunusenkronizeet"…)
+CREATE TABLE IF NOT EXISTS kurumdegisiklikleri (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  KURUMID VARCHAR(20) NOT NULL,
+  TERMINALTURU VARCHAR(10) NOT NULL,
+  DEGISIKLIK VARCHAR(100) NOT NULL,
+  KEY (KURUMID, TERMINALTURU)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE IF NOT EXISTS smssalterleri (
+  KURUMID VARCHAR(20) NOT NULL,
+  TERMINALTURU VARCHAR(10) NOT NULL,
+  SALTER CHAR(1) NOT NULL DEFAULT '0',
+  PRIMARY KEY (KURUMID, TERMINALTURU)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Terminallerin gönderdiği hareketler; kolonlar GirisCikis'in JSON adları
+CREATE TABLE IF NOT EXISTS hareketler (
+  kurum_kodu VARCHAR(30) NOT NULL,
+  terminal_turu VARCHAR(10) NOT NULL,
+  id BIGINT NOT NULL,
+  kurum_id VARCHAR(20) NOT NULL DEFAULT '',
+  rehber_id VARCHAR(20) NOT NULL DEFAULT '',
+  terminal_no VARCHAR(10) NOT NULL DEFAULT '',
+  yoklama_adi VARCHAR(100) NOT NULL DEFAULT '',
+  hareket_kaynagi VARCHAR(30) NOT NULL DEFAULT '',
+  okuyucu_no VARCHAR(10) NOT NULL DEFAULT '',
+  okuma_suresi VARCHAR(20) NOT NULL DEFAULT '',
+  zaman DATETIME NULL,
+  hareket_turu VARCHAR(10) NOT NULL DEFAULT '',
+  hareket_resmi_var TINYINT NOT NULL DEFAULT 0,
+  PRIMARY KEY (kurum_id, terminal_no, id)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Hareket resmi istekleri (HareketResmiIstegi); Dosya yüklenen resmin adı, NULL iken bekliyor
+CREATE TABLE IF NOT EXISTS hareketresmiistekleri (
+  Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  KURUMID VARCHAR(20) NOT NULL,
+  TERMINALTURU VARCHAR(10) NOT NULL,
+  RehberId INT NOT NULL,
+  Zaman DATETIME NOT NULL,
+  Hareket VARCHAR(10) NOT NULL,
+  Dosya VARCHAR(200) NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE IF NOT EXISTS sonaktiflik (
+  KURUMKODU VARCHAR(30) NOT NULL,
+  TERMINALTURU VARCHAR(10) NOT NULL,
+  HDDSERINO VARCHAR(50) NOT NULL,
+  MACADRESI VARCHAR(50) NOT NULL,
+  ZAMAN DATETIME NOT NULL,
+  PRIMARY KEY (KURUMKODU, TERMINALTURU, HDDSERINO, MACADRESI)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE IF NOT EXISTS terminaldurumlari (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  KURUMKODU VARCHAR(100) NOT NULL,
+  TERMINALNO VARCHAR(10) NOT NULL,
+  TERMINALTURU VARCHAR(10) NOT NULL,
+  HDDSERINO VARCHAR(50) NOT NULL,
+  MACADRESI VARCHAR(50) NOT NULL,
+  ACILIS TINYINT NOT NULL,
+  HATASAYILARI TEXT,
+  KAREKODHATALARI TEXT,
+  ZAMAN DATETIME NOT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE IF NOT EXISTS bildirimler (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  MESAJTURU VARCHAR(50) NOT NULL,
+  YOKLAMAID VARCHAR(20) NULL,
+  KISIID VARCHAR(20) NULL,
+  TERMINALNO VARCHAR(10) NULL,
+  KURUMKODU VARCHAR(100) NULL,
+  ZAMAN DATETIME NOT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Bilgisayara bekleyen ralrovo komutu (argümanlarıyla, ör. "restart")
+CREATE TABLE IF NOT EXISTS bilgisayarkomutlari (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  HDDSERINO VARCHAR(50) NOT NULL,
+  MACADRESI VARCHAR(50) NOT NULL,
+  KOMUT VARCHAR(500) NOT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Terminale bekleyen karekod geçişi: GECIS, karekod.exe'nin "ralrovo.exe karekod …"a verdiği argümanlar
+CREATE TABLE IF NOT EXISTS karekodgecisleri (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  KURUMID VARCHAR(20) NOT NULL,
+  TERMINALNO VARCHAR(10) NOT NULL,
+  TERMINALTURU VARCHAR(10) NOT NULL,
+  GECIS VARCHAR(500) NOT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- SMS gateway.php'nin aktardığı istekler
+CREATE TABLE IF NOT EXISTS smsgateway (
+  ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ZAMAN DATETIME NOT NULL,
+  URL TEXT NOT NULL,
+  HEADER TEXT NOT NULL,
+  CONTENT MEDIUMTEXT NOT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Web soket API'sinin işlemleri: mesajın diğer alanları @parametre olur
+CREATE TABLE IF NOT EXISTS websoketislemleri (
+  ISLEM VARCHAR(50) NOT NULL PRIMARY KEY,
+  SQLMETNI TEXT NOT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+REPLACE INTO websoketislemleri (ISLEM, SQLMETNI) VALUES
+  ('kontrol', 'SELECT NOW() AS ZAMAN'),
+  ('karekod_gecis', 'SELECT ID, GECIS FROM karekodgecisleri WHERE KURUMID = @kurum_id AND TERMINALNO = @terminal_no AND TERMINALTURU = @terminal_turu ORDER BY ID LIMIT 1'),
+  ('karekod_gecis_sil', 'DELETE FROM karekodgecisleri WHERE ID = @id');
