@@ -33,11 +33,19 @@ namespace Sunucu
             var Http = new Uri(Ayar("SQLPHPURL"));
             var Ws = new Uri(Ayar("WebSoketURL"));
             var Soket = new WebSocketServer($"ws://{Ws.Host}:{Ws.Port}");
-            Soket.AddWebSocketService<Api>(Ws.AbsolutePath);
-            Soket.Start();
             var Dinleyici = new HttpListener();
-            Dinleyici.Prefixes.Add($"http://{Http.Host}:{Http.Port}/");
-            Dinleyici.Start();
+            try
+            {
+                Soket.AddWebSocketService<Api>(Ws.AbsolutePath);
+                Soket.Start();
+                Dinleyici.Prefixes.Add($"http://{Http.Host}:{Http.Port}/");
+                Dinleyici.Start();
+            }
+            catch (Exception Hata)
+            {
+                Console.WriteLine("Başlatılamadı: " + Hata.Message);
+                Environment.Exit(1);
+            }
             Console.WriteLine($"Dinleniyor: http://{Http.Host}:{Http.Port}/ ve {Ws}, dosyalar: {Klasor}");
             while (true)
             {

@@ -6,6 +6,10 @@ if [ -f sunucu.pid ] && grep -qs sunucu.exe "/proc/$(cat sunucu.pid)/cmdline"; t
   kill "$(cat sunucu.pid)"
   for i in $(seq 1 20); do [ -d "/proc/$(cat sunucu.pid)" ] || break; sleep 0.25; done
 fi
+if curl -s -o /dev/null http://127.0.0.1:8765/; then
+  echo "127.0.0.1:8765 başka bir süreçte; sunucu stand-in başlatılmadı" >&2
+  exit 1
+fi
 setsid nohup mono bin/Debug/sunucu.exe dosyalar >> sunucu.log 2>&1 < /dev/null &
 echo $! > sunucu.pid
 for i in $(seq 1 40); do
