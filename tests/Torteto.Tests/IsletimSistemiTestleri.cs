@@ -64,7 +64,7 @@ namespace Torteto.Tests
             {
                 var Tur = Assembly.Load("ralrovo").GetType("RALROVO.Komut.VigentKartOkuyucu");
                 var Okuyucu = Activator.CreateInstance(Tur, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { "COM5", "1", Adres }, null);
-                return (byte[])Tur.GetField("OkumaKomutu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Okuyucu);
+                return (byte[])Tur.BaseType.GetField("okumaKomutu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Okuyucu);
             };
 
             Assert.Equal(new byte[] { 0x02, 0xff, 0x96, 0x04, 0x0b, 0x36, 0x34, 0x03 }, OkumaKomutu("150"));

@@ -14,6 +14,8 @@ namespace RALROVO.Komut
     /// </summary>
     internal class TortetoKartOkuyucu : KartOkuyucu
     {
+        protected byte[] okumaKomutu = new byte[8] { 0x02, 0xff, 0x96, 0x04, 0x0b, 0x36, 0x34, 0x03 };
+
         public TortetoKartOkuyucu(string portAdi, string comKontrol, int uykuSuresi)
         {
             // Input without a prefix becomes lower case "com5", which the upper-case port list in
@@ -62,7 +64,6 @@ namespace RALROVO.Komut
         protected override void SeriPortOku()
         {
             int KO = 0;
-            byte[] okumaKomutu = new byte[8] { 0x02, 0xff, 0x96, 0x04, 0x0b, 0x36, 0x34, 0x03 };
             while (SeriPortVar)
             {
                 if (File.Exists(Directory.GetCurrentDirectory() + "\\kc.st"))
