@@ -9,7 +9,8 @@ cd "$KOK"
 
 PAKETLER="mono-complete mariadb-server xvfb opencv-data libgtk-3-0 gcc make
   gstreamer1.0-tools gstreamer1.0-plugins-base gstreamer1.0-plugins-good gstreamer1.0-plugins-ugly
-  gstreamer1.0-plugins-bad gstreamer1.0-libav gstreamer1.0-rtsp gir1.2-gst-rtsp-server-1.0 python3-gi"
+  gstreamer1.0-plugins-bad gstreamer1.0-libav gstreamer1.0-rtsp gir1.2-gst-rtsp-server-1.0 python3-gi
+  g++ libopencv-videoio-dev"
 EKSIK=""
 for P in $PAKETLER; do dpkg -s "$P" >/dev/null 2>&1 || EKSIK="$EKSIK $P"; done
 if [ -n "$EKSIK" ]; then

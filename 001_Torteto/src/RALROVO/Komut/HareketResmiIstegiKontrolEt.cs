@@ -12,7 +12,7 @@ namespace RALROVO.Komut
 {
     /// <summary>
     /// Polls the server every 2 seconds for requested passage photos and uploads any found on disk;
-    /// the loop runs only while KapiKontrolTerminali is not running.
+    /// the loop runs while KapiKontrolTerminali runs and ends when it stops.
     /// </summary>
     internal class HareketResmiIstegiKontrolEt : Komut
     {
@@ -39,7 +39,7 @@ namespace RALROVO.Komut
         {
             // The process check uses the name without extension, so it matches
             // KapiKontrolTerminali running from any folder.
-            while (!ProgramCalisiyormu("KapiKontrolTerminali.exe"))
+            while (ProgramCalisiyormu("KapiKontrolTerminali.exe"))
             {
                 Thread.Sleep(TimeSpan.FromSeconds(2));
                 List<GirisCikis> istekler = new List<GirisCikis>();
