@@ -19,25 +19,14 @@ namespace Torteto.Tests
         const string KurumKodu = "77001";
         static readonly string Kok = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
 
-        static void Sql(string Veritabani, string Komut, params object[] Degerler)
+        static object Sql(string Veritabani, string Komut, params object[] Degerler)
         {
             using (var B = new MySqlConnection($"Server=localhost;Database={Veritabani};User ID=ralrovo;Password=ralrovo"))
             {
                 B.Open();
                 var K = new MySqlCommand(Komut, B);
                 for (int i = 0; i < Degerler.Length; i++) K.Parameters.AddWithValue("@p" + i, Degerler[i]);
-                K.ExecuteNonQuery();
-            }
-        }
-
-        static string Oku(string Komut, params object[] Degerler)
-        {
-            using (var B = new MySqlConnection("Server=localhost;Database=merkez;User ID=ralrovo;Password=ralrovo"))
-            {
-                B.Open();
-                var K = new MySqlCommand(Komut, B);
-                for (int i = 0; i < Degerler.Length; i++) K.Parameters.AddWithValue("@p" + i, Degerler[i]);
-                return K.ExecuteScalar() as string;
+                return K.ExecuteScalar();
             }
         }
 
@@ -65,6 +54,7 @@ namespace Torteto.Tests
                 using (var Resim = new Bitmap(Path.Combine(K.Yol, "vt", "HareketResimleri", "20261213_083012_77_1.jpg")))
                 {
                     Assert.Equal(1024, Resim.Width);
+                    // resim.svg'nin sol gözü (592,320; koyu gri 30) 1024 genişlikte (473,256): bulanıkta açılır
                     Assert.True(Resim.GetPixel(473, 256).R > 55, "göz bulanıklaşmadı");
                     int Yesil = 0;
                     for (int x = 50; x < 480; x++)
@@ -112,7 +102,7 @@ namespace Torteto.Tests
                 {
                     try
                     {
-                        Func<int, string> Dosya = No => Oku("SELECT Dosya FROM hareketresmiistekleri WHERE KURUMID = @p0 AND RehberId = @p1", KurumKodu, No);
+                        Func<int, string> Dosya = No => Sql("merkez", "SELECT Dosya FROM hareketresmiistekleri WHERE KURUMID = @p0 AND RehberId = @p1", KurumKodu, No) as string;
                         for (int i = 0; i < 60 && (Dosya(77) == null || Dosya(78) == null); i++) Thread.Sleep(500);
                         Assert.Equal("20261213_083012_77_1.jpg", Dosya(77));
                         Assert.Equal("20261213_083100_78_1.jpg", Dosya(78));
