@@ -18,7 +18,7 @@ namespace Torteto.Tests
         public const int TerminalNo = 610;
         public string Yol { get; }
 
-        public ProgramKlasoru(bool terminalIni = true)
+        public ProgramKlasoru(bool terminalIni = true, string tur = "KT", string vt = "vtkapi")
         {
             string Cikti = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "001_Torteto", "src", "RALROVO", "bin", "Debug"));
             Yol = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProgramKlasorleri", Path.GetRandomFileName());
@@ -26,8 +26,9 @@ namespace Torteto.Tests
             var Dosyalar = Directory.GetFiles(Cikti).Where(D => Path.GetFileName(D) != "terminal.ini" && Path.GetFileName(D) != "kc.st");
             Calistir("cp", "-l " + string.Join(" ", Dosyalar.Select(D => "\"" + D + "\"")) + " \"" + Yol + "\"", Yol, null, 10000);
             if (!terminalIni) return;
-            File.WriteAllText(Path.Combine(Yol, "terminal.ini"), "\"" + Path.Combine(Yol, "vt", "vtkapi.fdb") + "\"\n\"" + TerminalNo + "\"\n\"12\"\nKT\n");
-            using (var B = new MySqlConnection("Server=localhost;Database=vtkapi;User ID=ralrovo;Password=ralrovo"))
+            File.WriteAllText(Path.Combine(Yol, "terminal.ini"), "\"" + Path.Combine(Yol, "vt", "vtkapi.fdb") + "\"\n\"" + TerminalNo + "\"\n\"12\"\n" + tur + "\n");
+            if (vt != "vtkapi") Config = Config.Replace("value=\"vtkapi\"", "value=\"" + vt + "\"");
+            using (var B = new MySqlConnection("Server=localhost;Database=" + vt + ";User ID=ralrovo;Password=ralrovo"))
             {
                 B.Open();
                 var K = new MySqlCommand("INSERT INTO terminalayarlari (TERMINALNO, LOGLAR) VALUES (@no, 1) ON DUPLICATE KEY UPDATE LOGLAR = 1", B);
@@ -53,6 +54,13 @@ namespace Torteto.Tests
             return Exe == "ralrovo.exe"
                 ? Calistir("mono", "\"" + Path.Combine(Yol, Exe) + "\" " + Argumanlar, Yol, Ortam)
                 : Calistir(Path.Combine(Yol, Exe), Argumanlar, Yol, Ortam);
+        }
+
+        /// <summary>ralrovo.exe.config; yazmak bağı koparır, klasöre özel kopya bırakır (ör. vtkapi dışı veritabanı).</summary>
+        public string Config
+        {
+            get => File.ReadAllText(Path.Combine(Yol, "ralrovo.exe.config"));
+            set { File.Delete(Path.Combine(Yol, "ralrovo.exe.config")); File.WriteAllText(Path.Combine(Yol, "ralrovo.exe.config"), value); }
         }
 
         public string Log => Directory.Exists(Path.Combine(Yol, "LogRALROVO"))

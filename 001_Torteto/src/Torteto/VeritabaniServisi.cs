@@ -147,7 +147,12 @@ namespace Torteto
         {
             if (kayitNolar == null || kayitNolar.Count == 0) return new List<Kisi>();
             var Parametreler = new List<object>();
-            return Oku("SELECT * FROM rehber WHERE KAYITNO IN " + InListesi(kayitNolar, "k", Parametreler), Kisi.VeritabanindanOlustur, Parametreler.ToArray()) ?? new List<Kisi>();
+            return Oku("SELECT * FROM rehber WHERE KAYITNO IN " + InListesi(kayitNolar, "k", Parametreler), K =>
+            {
+                var Yeni = Kisi.VeritabanindanOlustur(K);
+                Yeni.KurumID = K.GetString("KURUMID", "").Trim();
+                return Yeni;
+            }, Parametreler.ToArray()) ?? new List<Kisi>();
         }
 
         public List<string> KayitNolar() => KayitNoOku("SELECT KAYITNO FROM rehber ORDER BY KAYITNO");

@@ -30,8 +30,8 @@ namespace RALROVO.Komut
             int Indirilen = 0;
             foreach (var Kisi in Kisiler)
             {
-                // Kurum, sınıfın '@' öncesinden okunur (SMSGonder gibi); yoksa terminalin kurum kodu.
-                string KurumID = Kisi.Sinifi.Contains('@') ? Kisi.Sinifi.Split('@').First() : Uygulama.TerminalKurumKodu.Split(',').First();
+                // Kurum, sınıfın '@' öncesinden okunur (SMSGonder gibi); yoksa kişinin kurum id'si.
+                string KurumID = Kisi.Sinifi.Contains('@') ? Kisi.Sinifi.Split('@').First() : Kisi.KurumID;
                 if (Uygulama.DosyaIndir(OgrenciResmiSunucuYolu + KurumID + "/" + Kisi.KayitNo + ".jpg", Path.Combine(OgrenciResmiKlasoru, Kisi.KayitNo + ".jpg"), true))
                     Indirilen++;
                 else
