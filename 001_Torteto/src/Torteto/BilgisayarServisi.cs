@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -67,7 +68,7 @@ namespace Torteto
                 Log?.LogTut("Program başlatılıyor: " + Yol + " " + Argumanlar);
                 using (var Islem = new Process())
                 {
-                    Islem.StartInfo = new ProcessStartInfo(Yol, Argumanlar) { UseShellExecute = false, CreateNoWindow = true };
+                    Islem.StartInfo = BaslatmaBilgisi(Yol, Argumanlar);
                     Islem.Start();
                 }
                 return true;
@@ -75,6 +76,28 @@ namespace Torteto
             catch (Exception Hata)
             {
                 Log?.LogTut("Program başlatılamadı: " + Yol + " at line", Hata);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Mono yönetilen bir exe'yi kendini çalıştıran dosyayla açar; adı değişmiş kopyada (bundle) bu o kopyadır, bu yüzden mono ile açılır.
+        /// </summary>
+        internal static ProcessStartInfo BaslatmaBilgisi(string Yol, string Argumanlar)
+        {
+            bool Mono = Type.GetType("Mono.Runtime") != null && YonetilenExe(Yol);
+            return new ProcessStartInfo(Mono ? "mono" : Yol, Mono ? "\"" + Yol + "\" " + Argumanlar : Argumanlar) { UseShellExecute = false, CreateNoWindow = true };
+        }
+
+        private static bool YonetilenExe(string Yol)
+        {
+            try
+            {
+                AssemblyName.GetAssemblyName(Yol);
+                return true;
+            }
+            catch (Exception)
+            {
                 return false;
             }
         }

@@ -84,7 +84,7 @@ namespace Torteto
             Log?.LogTut("Bilgisayar komutu çalıştırılıyor: ralrovo.exe " + Komut["KOMUT"]);
             using (var Islem = new Process())
             {
-                Islem.StartInfo = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ralrovo.exe"), (string)Komut["KOMUT"]) { UseShellExecute = false, CreateNoWindow = true };
+                Islem.StartInfo = BilgisayarServisi.BaslatmaBilgisi(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ralrovo.exe"), (string)Komut["KOMUT"]);
                 return Islem.Start();
             }
         }, false);

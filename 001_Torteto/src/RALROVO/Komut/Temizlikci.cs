@@ -99,7 +99,7 @@ namespace RALROVO.Komut
         private void LogKayitlariniSil()
         {
             // Both log folders get the same rules; a missing folder is skipped.
-            foreach (string klasorIsmi in new string[] { "Log", "LogRalrovo" })
+            foreach (string klasorIsmi in new string[] { "Log", "LogRALROVO" })
             {
                 var logKlasoru = Path.Combine(AppContext.BaseDirectory, klasorIsmi);
                 if (Directory.Exists(logKlasoru))
