@@ -134,5 +134,17 @@ namespace Torteto.Tests
             using (var Form = new Form1(new string[0]))
                 Assert.Equal("Parametre yok", Veritabani.HatalariOku("57"));
         }
+
+        [Fact]
+        public void KapiProgramiCalismiyorsaKapanir()
+        {
+            var Bilgi = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(Klasor, "karekod.exe") + "\" dq") { UseShellExecute = false, WorkingDirectory = Klasor };
+            using (var Islem = System.Diagnostics.Process.Start(Bilgi))
+            {
+                bool Kapandi = Islem.WaitForExit(30000);
+                if (!Kapandi) Islem.Kill();
+                Assert.True(Kapandi);
+            }
+        }
     }
 }
