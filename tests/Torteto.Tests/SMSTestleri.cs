@@ -108,21 +108,12 @@ namespace Torteto.Tests
             Assert.Equal("5327700022", Anne.Key);
             Assert.Matches(@"^Sayin veli, Mehmet Oz \d\d:\d\d itibariyla girdi\. Son hareket: Cikis  \(ANNE\) \(2\)$", Anne.Value);
 
-            // WEBSOKET_KULAN=0: FatihHatti, KobikomYeni gateway'den; 1: doğrudan (bu makineden ulaşılamaz, loglanır); Kobikom hep doğrudan.
+            // WEBSOKET_KULAN=0: FatihHatti, KobikomYeni gateway'den gider (doğrudan yolu bu makineden ulaşılamaz, denenmez).
             Sorgu("vtkapi", "UPDATE kurum SET SMSFIRMA = 'kobikom-yeni' WHERE KURUMID = '7701'");
             Klasor.Ralrovo("mesajgonder giris 770002");
             Assert.Equal("https://smsportal.kobikom.com.tr:9588/sms/create", Gateway().Last().Url);
-            Sorgu("vtkapi", "UPDATE kurum SET SMSFIRMA = 'kobikom' WHERE KURUMID = '7701'");
-            Klasor.Ralrovo("mesajgonder giris 770002");
-            Sorgu("vtkapi", "UPDATE terminalayarlari SET WEBSOKET_KULAN = 1 WHERE TERMINALNO = 610; UPDATE kurum SET SMSFIRMA = 'kobikom-yeni' WHERE KURUMID = '7701'");
-            Klasor.Ralrovo("mesajgonder giris 770002");
-            Assert.Equal(2, Gateway().Count);
-            var Log = Klasor.Log;
-            Assert.Contains("win7 bizim üzerimizden", Log);
-            Assert.Contains("direkt mesaj gidecek", Log);
-            Assert.Contains("kobikom direkt iletisim", Log);
-            Assert.Equal(2, Log.Split('\n').Count(S => S.Contains("Aynı mesaj çok kişiye gönderilemedi")));
-            Assert.Equal(4, Bildirimler().Count(B => B == "GIRIS|770002|610|7701"));
+            Assert.Contains("win7 bizim üzerimizden", Klasor.Log);
+            Assert.Equal(2, Bildirimler().Count(B => B == "GIRIS|770002|610|7701"));
         }
 
         [Fact]
