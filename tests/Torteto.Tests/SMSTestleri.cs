@@ -49,7 +49,7 @@ namespace Torteto.Tests
                 ('7701', '7701@Etüt', '770001'), ('7701', '7701@Etüt', '770005');
               INSERT INTO izin (KURUMID, KAYITNO, BASLANGICTARIH, BITISTARIH) VALUES ('7701', '770003', CURDATE() - INTERVAL 1 DAY, CURDATE() + INTERVAL 1 DAY);
               INSERT INTO giriscikis (KURUMID, KAYITNO, TARIH, SAAT, GIRISCIKIS, TERMINALNO) VALUES ('7701', '770002', CURDATE(), '00:00:01', 'Giriş', '610'),
-                ('7701', '770004', CURDATE() - INTERVAL 3 DAY, '18:00:00', 'Giriş', '610'), ('7701', '770001', CURDATE() - INTERVAL 1 DAY, '16:00:00', 'Çıkış', '610');",
+                ('7701', '770004', CURDATE() - INTERVAL 3 DAY, '18:00:00', 'Giriş', '610'), ('7701', '770001', CURDATE() - INTERVAL 3 DAY, '16:00:00', 'Giriş', '610');",
                 "Sayın veli, #Öğrenci Adı #Öğrenci Soyadı #Saat itibarıyla girdi. Son hareket: #Son Hareket Yönü #Son Hareket Saati (#Veli Yakınlığı)", Yoklama);
         }
 
@@ -138,7 +138,7 @@ namespace Torteto.Tests
         {
             Klasor.Ralrovo("mesajgonder yoklama 770091");
 
-            // 770002 içeride, 770003 izinli, 770004 son hareketi giriş olan yatılı, 770005 yoklamada değil.
+            // 770002 içeride (770001'in üç gün önceki girişi sayılmaz), 770003 izinli, 770004 son hareketi giriş olan yatılı, 770005 yoklamada değil.
             var Gelmeyen = Assert.Single(Gateway());
             Assert.Equal(new[] { "5327700011", "5327700012", "5327700013" }, Gelmeyen.Mesajlar.Keys.OrderBy(N => N));
             Assert.Equal("Ayse 7701@Sabah yoklamasina gelmedi. (1)", Gelmeyen.Mesajlar["5327700011"]);

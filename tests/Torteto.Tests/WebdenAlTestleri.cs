@@ -97,7 +97,8 @@ namespace Torteto.Tests
                 Sql("merkez", $"INSERT INTO bilgisayarkomutlari (HDDSERINO, MACADRESI, KOMUT) VALUES ('{File.ReadAllText("/etc/machine-id").Substring(0, 8).ToUpperInvariant()}', '{new BilgisayarServisi("").MACAdresi()}', 'yokboyle 8801')");
                 try
                 {
-                    Assert.Equal(0, Klasor.Ralrovo("webdenal WD8801"));
+                    // Başka klasörden başlatılır: fotograf-indir.exe kendi klasöründe başlamalı.
+                    Assert.Equal(0, ProgramKlasoru.Calistir("mono", "\"" + Path.Combine(Klasor.Yol, "ralrovo.exe") + "\" webdenal WD8801", Path.GetTempPath(), null));
                 }
                 finally
                 {
@@ -122,7 +123,8 @@ namespace Torteto.Tests
             using (var Klasor = new ProgramKlasoru(vt: Vt))
             {
                 Sql(Vt, "INSERT INTO rehber (KAYITNO, KURUMID, ADI) VALUES ('880007', '8801', 'YEREL')");
-                Sql("merkez", "INSERT INTO hareketler (kurum_kodu, terminal_turu, id, kurum_id) VALUES ('WD8801', 'KT', 8877, '8801')");
+                Sql("merkez", "INSERT INTO hareketler (kurum_kodu, terminal_turu, id, kurum_id) VALUES ('WD8801', 'KT', 8877, '8801'); " +
+                              "INSERT INTO rehber (KAYITNO, KURUMID, ADI, SINIFI) VALUES ('880008', '8801', 'AYRILAN', 'OKULDAN_AYRILANLAR')");
                 Isaretle("KT", "rg(880004)", "tumunusenkronizeetresimsiz");
                 Isaretle("E", "re(880001)");
                 string Config = Klasor.Config;
@@ -135,10 +137,12 @@ namespace Torteto.Tests
 
                 // İşaret, artımlı çalışmayı resimsiz tümünü eşitlemeye çevirir.
                 Klasor.Config = Config;
+                Sql(Vt, "INSERT INTO giriscikis (ID, KURUMID, KAYITNO, TARIH, SAAT, GIRISCIKIS, TERMINALNO) VALUES (8877, '8801', '880001', CURDATE(), '08:00', 'Giriş', '610')");
                 Assert.Equal(0, Klasor.Ralrovo("webdenal WD8801"));
                 Assert.Equal(Enumerable.Range(1, 6).Select(i => "88000" + i), Sql(Vt, "SELECT KAYITNO FROM rehber ORDER BY KAYITNO"));
                 Assert.Equal(new[] { "880001", "880002", "880003", "880006" }, Sql(Vt, "SELECT KAYITNO FROM giriscikisizin ORDER BY KAYITNO"));
-                Assert.Equal(new[] { "8877|000000" }, Sql(Vt, "SELECT ID, KAYITNO FROM giriscikis"));
+                Assert.Equal(new[] { "8877|880001" }, Sql(Vt, "SELECT ID, KAYITNO FROM giriscikis"));
+                Assert.DoesNotContain("Duplicate entry", Klasor.Log);
                 Assert.Equal(new[] { "E|re(880001)" }, Isaretler());
                 Assert.DoesNotContain("fotograf-indir", Klasor.Log);
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Reflection;
@@ -82,11 +83,12 @@ namespace Torteto
 
         /// <summary>
         /// Mono yönetilen bir exe'yi kendini çalıştıran dosyayla açar; adı değişmiş kopyada (bundle) bu o kopyadır, bu yüzden mono ile açılır.
+        /// Program kendi klasöründe başlar (bundle'ın program klasörü çalışma klasörüdür).
         /// </summary>
         internal static ProcessStartInfo BaslatmaBilgisi(string Yol, string Argumanlar)
         {
             bool Mono = Type.GetType("Mono.Runtime") != null && YonetilenExe(Yol);
-            return new ProcessStartInfo(Mono ? "mono" : Yol, Mono ? "\"" + Yol + "\" " + Argumanlar : Argumanlar) { UseShellExecute = false, CreateNoWindow = true };
+            return new ProcessStartInfo(Mono ? "mono" : Yol, Mono ? "\"" + Yol + "\" " + Argumanlar : Argumanlar) { UseShellExecute = false, CreateNoWindow = true, WorkingDirectory = Path.GetDirectoryName(Path.GetFullPath(Yol)) };
         }
 
         private static bool YonetilenExe(string Yol)

@@ -189,7 +189,7 @@ namespace Torteto
             Kisiler(Sorgu("SELECT * FROM rehber WHERE KURUMID IN (@kurumID) AND KAYITNO = @kayitNo", new { kurumID, kayitNo })).FirstOrDefault(), null, true);
 
         public List<Kisi> Rehber(List<string> kurumID) => Dene("Rehber alınamadı", () =>
-            Kisiler(Sorgu("SELECT * FROM rehber WHERE KURUMID IN (@kurumID) ORDER BY KAYITNO", new { kurumID })), null, true);
+            Kisiler(Sorgu("SELECT * FROM rehber WHERE KURUMID IN (@kurumID) ORDER BY KAYITNO", new { kurumID })).Where(Kisi => !Kisi.OkuldanAyrilan).ToList(), null, true);
 
         public List<ParmakIzi> ParmakIzleriniGetir(string kayitNo) => Dene("Parmak izleri alınamadı: " + kayitNo, () =>
             ParmakIzleri(Sorgu("SELECT * FROM parmakizi WHERE KAYITNO = @kayitNo", new { kayitNo })), null, true);

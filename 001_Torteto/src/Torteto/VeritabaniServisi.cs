@@ -265,12 +265,11 @@ namespace Torteto
                                        Terminaller.Count > 0 ? Terminaller : null, null, null, GirisCikisTuru.Giris.GetDescription());
         }
 
-        // Pencerede (baslangic..bitis) son hareketi `hareket` olan kişiler; null süzgeçler uygulanmaz.
+        // Pencerede (baslangic..bitis) son hareketi `hareket` olan kişiler; baslangic yoksa bitis'in günü başından, diğer null süzgeçler uygulanmaz.
         public List<string> HareketiOlanKisiler(DateTime bitis, DateTime? baslangic, List<string> terminalNolar, string kurumID, List<string> kayitNolar, string hareket)
         {
-            var Parametreler = new List<object> { "@bitis", bitis };
-            string Sart = "TIMESTAMP(TARIH, SAAT) <= @bitis";
-            if (baslangic != null) { Sart += " AND TIMESTAMP(TARIH, SAAT) >= @baslangic"; Parametreler.AddRange(new object[] { "@baslangic", baslangic.Value }); }
+            var Parametreler = new List<object> { "@bitis", bitis, "@baslangic", baslangic ?? bitis.Date };
+            string Sart = "TIMESTAMP(TARIH, SAAT) <= @bitis AND TIMESTAMP(TARIH, SAAT) >= @baslangic";
             if (terminalNolar != null) Sart += " AND TERMINALNO IN " + InListesi(terminalNolar, "t", Parametreler);
             if (kurumID != null) { Sart += " AND KURUMID = @kurum"; Parametreler.AddRange(new object[] { "@kurum", kurumID }); }
             if (kayitNolar != null) Sart += " AND KAYITNO IN " + InListesi(kayitNolar, "k", Parametreler);
@@ -381,11 +380,11 @@ namespace Torteto
                        "@k", KayitNo);
         }
 
-        // Hareketi yazar, kişinin son hareket yönünü / saatini en son hareketinden günceller.
+        // Hareketi yazar (ID'si zaten varsa atlar), kişinin son hareket yönünü / saatini en son hareketinden günceller.
         public bool GirisCikisEkle(GirisCikis hareket)
         {
             return Yaz("START TRANSACTION; " +
-                       "INSERT INTO giriscikis (ID, KURUMID, KAYITNO, TARIH, SAAT, GIRISCIKIS, YOKLAMAADI, TERMINALNO, HAREKETKAYNAGI, KARTOKUYUCU, OKUMASURESI, GONDERMEZAMANI, KONTROLZAMANI) " +
+                       "INSERT IGNORE INTO giriscikis (ID, KURUMID, KAYITNO, TARIH, SAAT, GIRISCIKIS, YOKLAMAADI, TERMINALNO, HAREKETKAYNAGI, KARTOKUYUCU, OKUMASURESI, GONDERMEZAMANI, KONTROLZAMANI) " +
                        "VALUES (@id, @kurum, @k, @tarih, @saat, @yon, @yoklama, @terminal, @kaynak, @okuyucu, @sure, @gonderme, @kontrol); " +
                        "UPDATE rehber R JOIN (SELECT GIRISCIKIS, SAAT FROM giriscikis WHERE KAYITNO = @k ORDER BY TARIH DESC, SAAT DESC, ID DESC LIMIT 1) S " +
                        "SET R.SONHAREKETYONU = IF(S.GIRISCIKIS = @giris, 'GİRİŞ', 'ÇIKIŞ'), R.SONHAREKETZAMANI = S.SAAT WHERE R.KAYITNO = @k; COMMIT;",
