@@ -1,7 +1,8 @@
 // Stand-in: üreticinin merkez sunucusu. Tek süreç, 127.0.0.1: sql.php (şifreli SQL'i parametreleriyle MariaDB
 // "merkez"te çalıştırır, satırları JSON döner), ogrenciresimleri/ ve guncelleme/ dosyaları, hareket-resmi-yukle.php
 // (gelen resmi kaydeder), web soket API'si ({"islem":…} işlemin SQL'i websoketislemleri tablosundan) ve SMS
-// gateway.php (aktarılan isteği çözüp smsgateway tablosuna yazar). Adresler ve anahtar ralrovo'nun App.config'inden.
+// gateway.php (aktarılan isteği çözüp smsgateway tablosuna yazar); kobikom/ ve kobikom-yeni/ SMS sağlayıcılarının yerine
+// doğrudan gelen isteği (adres, Authorization/Content-Type, gövde) aynı tabloya yazar. Adresler ve anahtar ralrovo'nun App.config'inden.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -73,9 +74,11 @@ namespace Sunucu
                     string Istek = Govde();
                     Istek = Istek.StartsWith("url=") ? Istek : Coz(Istek);
                     int Baslik = Istek.IndexOf("&header="), Icerik = Istek.IndexOf("&content=");
-                    Cevap = Json(Calistir("INSERT INTO smsgateway (ZAMAN, URL, HEADER, CONTENT) VALUES (NOW(), @url, @header, @content); SELECT LAST_INSERT_ID() AS ID",
-                        new Dictionary<string, object> { ["@url"] = Istek.Substring(4, Baslik - 4), ["@header"] = Istek.Substring(Baslik + 8, Icerik - Baslik - 8), ["@content"] = Istek.Substring(Icerik + 9) }));
+                    Cevap = SMSKaydet(Istek.Substring(4, Baslik - 4), Istek.Substring(Baslik + 8, Icerik - Baslik - 8), Istek.Substring(Icerik + 9));
                 }
+                else if (Yol.StartsWith("kobikom/") || Yol.StartsWith("kobikom-yeni/"))
+                    Cevap = SMSKaydet(Baglam.Request.Url.ToString(), string.Join("|", new[] { "Authorization", "Content-Type" }
+                        .Where(Ad => Baglam.Request.Headers[Ad] != null).Select(Ad => Ad + ": " + Baglam.Request.Headers[Ad])), Govde());
                 else if (Yol == "hareket-resmi-yukle.php")
                 {
                     Dosya = Path.Combine(Klasor, "hareketresimleri", Path.GetFileName(Baglam.Request.QueryString["dosya"]));
@@ -103,6 +106,11 @@ namespace Sunucu
             Baglam.Response.OutputStream.Write(Cevap, 0, Cevap.Length);
             Baglam.Response.Close();
         }
+
+        // SMS isteği (gateway'in aktardığı ya da sağlayıcıya doğrudan gelen) smsgateway'e yazılır; cevap satırın ID'si.
+        static byte[] SMSKaydet(string Url, string Baslik, string Icerik) =>
+            Json(Calistir("INSERT INTO smsgateway (ZAMAN, URL, HEADER, CONTENT) VALUES (NOW(), @url, @header, @content); SELECT LAST_INSERT_ID() AS ID",
+                new Dictionary<string, object> { ["@url"] = Url, ["@header"] = Baslik, ["@content"] = Icerik }));
 
         static byte[] Json(JArray Satirlar) => Encoding.UTF8.GetBytes(Satirlar.ToString(Formatting.None));
 

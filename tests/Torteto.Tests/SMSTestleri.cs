@@ -67,12 +67,13 @@ namespace Torteto.Tests
             Klasor.Dispose();
         }
 
-        // Gateway'e bu testte gelen istekler: (adres, numara → metin).
+        // Gateway'e ya da sağlayıcı stand-in'ine bu testte gelen istekler: (adres, numara → metin).
         List<(string Url, Dictionary<string, string> Mesajlar)> Gateway() =>
             Sorgu("merkez", "SELECT URL, CONTENT FROM smsgateway WHERE ID > @p0 AND CONTENT LIKE '%53277000%' ORDER BY ID", IlkGateway).Select(S =>
             {
-                var Icerik = JObject.Parse((string)S[1]);
-                var Mesajlar = Icerik["message"] is JArray Dizi ? Dizi.ToDictionary(M => (string)M["gsm"][0], M => (string)M["text"])
+                var Icerik = JToken.Parse((string)S[1]);
+                var Mesajlar = Icerik is JArray Kobikom ? Kobikom.ToDictionary(M => (string)M["to"], M => (string)M["sms"])
+                    : Icerik["message"] is JArray Dizi ? Dizi.ToDictionary(M => (string)M["gsm"][0], M => (string)M["text"])
                     : Icerik["message"] != null ? Icerik["message"]["gsm"].ToDictionary(N => (string)N, N => (string)Icerik["message"]["text"])
                     : Icerik["numbers"] != null ? Icerik["numbers"].ToDictionary(N => (string)N, N => (string)Icerik["content"])
                     : Icerik["phones"].ToDictionary(N => (string)N, N => (string)Icerik["text"]);
@@ -108,12 +109,26 @@ namespace Torteto.Tests
             Assert.Equal("5327700022", Anne.Key);
             Assert.Matches(@"^Sayin veli, Mehmet Oz \d\d:\d\d itibariyla girdi\. Son hareket: Cikis  \(ANNE\) \(2\)$", Anne.Value);
 
-            // WEBSOKET_KULAN=0: FatihHatti, KobikomYeni gateway'den gider (doğrudan yolu bu makineden ulaşılamaz, denenmez).
+            // WEBSOKET_KULAN=0: FatihHatti, KobikomYeni gateway'den gider.
             Sorgu("vtkapi", "UPDATE kurum SET SMSFIRMA = 'kobikom-yeni' WHERE KURUMID = '7701'");
             Klasor.Ralrovo("mesajgonder giris 770002");
-            Assert.Equal("https://smsportal.kobikom.com.tr:9588/sms/create", Gateway().Last().Url);
+            Assert.Equal("http://127.0.0.1:8765/kobikom-yeni/sms/create", Gateway().Last().Url);
             Assert.Contains("win7 bizim üzerimizden", Klasor.Log);
             Assert.Equal(2, Bildirimler().Count(B => B == "GIRIS|770002|610|7701"));
+        }
+
+        [Fact]
+        public void KobikomHerZamanDogrudanSaglayiciyaGider()
+        {
+            Sorgu("vtkapi", "UPDATE kurum SET SMSFIRMA = 'kobikom', SMSKULLANICIADI = 'kobikom-anahtar' WHERE KURUMID = '7701'");
+            Klasor.Ralrovo("mesajgonder yoklama 770091");
+
+            var Istek = Assert.Single(Gateway());
+            Assert.Equal("http://127.0.0.1:8765/kobikom/sms/api/multiple?action=send-sms&api_key=kobikom-anahtar", Istek.Url);
+            Assert.Equal(new[] { "5327700011", "5327700012", "5327700013" }, Istek.Mesajlar.Keys.OrderBy(N => N));
+            Assert.Equal("Ayse 7701@Sabah yoklamasina gelmedi. (2)", Istek.Mesajlar["5327700012"]);
+            Assert.Contains("direkt mesaj gidecek", Klasor.Log);
+            Assert.Contains("Kobikom cevap [OK]: [{\"ID\":", Klasor.Log);
         }
 
         [Fact]

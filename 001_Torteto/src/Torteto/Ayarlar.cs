@@ -18,6 +18,8 @@ namespace Torteto
         public static string SQLPHPURL => Oku("SQLPHPURL");
         public static string WebSoketURL => Oku("WebSoketURL");
         public static string SMSGatewayURL => Oku("SMSGatewayURL");
+        public static string KobikomURL => Oku("KobikomURL");
+        public static string KobikomYeniURL => Oku("KobikomYeniURL");
         public static string GuncellemeURL => Oku("GuncellemeURL");
         public static string HareketResmiYuklemeURL => Oku("HareketResmiYuklemeURL");
         public static string SifrelemeAnahtari => Oku("SifrelemeAnahtari");

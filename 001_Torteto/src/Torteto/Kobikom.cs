@@ -11,7 +11,7 @@ namespace Torteto
     public class Kobikom : SMSServis, ISMSServisi
     {
         private string ApiAnahtari { get; }
-        private string ApiAdresi { get; } = "https://smspaneli.kobikom.com.tr/sms/api";
+        private string ApiAdresi { get; } = Ayarlar.KobikomURL;
         private HttpClient Istemci { get; } = new HttpClient();
         public Kobikom(string apiAnahtari)
         {

@@ -12,7 +12,7 @@ namespace Torteto
     public class KobikomYeni : SMSServis, ISMSServisi
     {
         private string ApiAnahtari { get; }
-        private string ApiAdresi { get; } = "https://smsportal.kobikom.com.tr:9588";
+        private string ApiAdresi { get; } = Ayarlar.KobikomYeniURL;
         private HttpClient Istemci { get; } = new HttpClient();
 
         public KobikomYeni(string apiAnahtari)
