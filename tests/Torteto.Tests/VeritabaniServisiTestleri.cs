@@ -80,7 +80,8 @@ namespace Torteto.Tests
             Assert.Equal(new[] { "901" }, Veritabani.HareketiOlanKisiler(Bugun.AddHours(10), Bugun, null, null, null, "Giriş"));
             Assert.Empty(Veritabani.HareketiOlanKisiler(Bugun.AddHours(13), Bugun, null, null, null, "Giriş"));
             Assert.Equal(new[] { "901" }, Veritabani.HareketiOlanKisiler(Bugun.AddHours(13), Bugun, new List<string> { "1" }, null, null, "Giriş"));
-            Assert.Equal(new[] { "902" }, Veritabani.HareketiOlanKisiler(Bugun.AddHours(13), null, null, null, new List<string> { "902" }, "Giriş"));
+            // başlangıç yoksa pencere bitişin günüdür: 902'nin dünkü girişi sayılmaz
+            Assert.Empty(Veritabani.HareketiOlanKisiler(Bugun.AddHours(13), null, null, null, new List<string> { "902" }, "Giriş"));
             Assert.Equal(new[] { "901" }, Veritabani.YoklamaIcinIcerideOlanKisiler(new Yoklama { BaslangicSaati = TimeSpan.FromHours(6), BitisSaati = TimeSpan.FromHours(9) }));
             Assert.Equal(new[] { "901" }, Veritabani.GunIcindeHareketiOlanKisiler(Bugun, null, true));
 
