@@ -107,7 +107,11 @@ namespace Torteto.Tests
                 Isle(() => RalrovoyaVerilen(Metin + " CAM57") > 0, 20);
                 Isle(() => false, 2);
                 Assert.Equal(1, RalrovoyaVerilen(Metin + " CAM57"));
-                Assert.NotNull(((PictureBox)Form.Controls["pictureBox1"]).Image);
+                var Ilk = ((PictureBox)Form.Controls["pictureBox1"]).Image;
+                Assert.NotNull(Ilk);
+                // Yeni kare gelince önceki bırakılır.
+                Isle(() => ((PictureBox)Form.Controls["pictureBox1"]).Image != Ilk, 5);
+                Assert.Throws<ArgumentException>(() => Ilk.Width);
                 Form.Close();
                 Isle(() => false, 1);
             }

@@ -128,7 +128,7 @@ namespace KareKod
                 for (int i = 0; i < FilterInfoCollection.Count; i++)
                 {
                     var basemiker = FilterInfoCollection[i].MonikerString.Split('&');
-                    if (basemiker[3].Length >= 3 && (basemiker[3].ToUpper() == kamera || basemiker[3] == kamera))
+                    if (basemiker.Length > 3 && basemiker[3].Length >= 3 && (basemiker[3].ToUpper() == kamera || basemiker[3] == kamera))
                     {
                         CaptureDevice = new VideoCaptureDevice(FilterInfoCollection[i].MonikerString);
                         CaptureDevice.NewFrame += Kamera1_NewFrame;
@@ -212,7 +212,9 @@ namespace KareKod
 
                 Invoke(new Action(() =>
                 {
+                    var eski = pictureBox1.Image;
                     pictureBox1.Image = bitmap;
+                    eski?.Dispose();
                     pictureBox1.Invalidate();
                 }));
 
@@ -271,7 +273,7 @@ namespace KareKod
                     boundingPoints[3].X = boundingBoxPoints1[2].X;
                     boundingPoints[3].Y = boundingBoxPoints1[2].Y;
 
-                    e.Graphics.DrawPolygon(new Pen(Brushes.Blue, 3), boundingPoints);
+                    using (var kalem = new Pen(Brushes.Blue, 3)) e.Graphics.DrawPolygon(kalem, boundingPoints);
                 }
                 else if (resPoints1 != null)
                 {
@@ -283,11 +285,11 @@ namespace KareKod
                 {
                     PointF qrPoint = new PointF(rect.X, rect.Y);
                     qrPoint.Y -= sizeOfText.Height + 1;
-                    qrPoint.X -= Math.Abs(rect.Width - sizeOfText.Width) / 2;
+                    qrPoint.X -= (sizeOfText.Width - rect.Width) / 2;
                     Rectangle textRect = new Rectangle(new Point((int)qrPoint.X, (int)qrPoint.Y), sizeOfText);
 
                     e.Graphics.FillRectangle(Brushes.Aqua, textRect);
-                    e.Graphics.DrawString(text, new Font("Arial", 9, FontStyle.Regular), Brushes.Blue, new Point(textRect.X + 2, textRect.Y));
+                    using (var yazi = new Font("Arial", 9, FontStyle.Regular)) e.Graphics.DrawString(text, yazi, Brushes.Blue, new Point(textRect.X + 2, textRect.Y));
 
                 }
             }
@@ -331,7 +333,9 @@ namespace KareKod
                     }
                 }
 
+                var eski = pictureBoxQR.Image;
                 pictureBoxQR.Image = bitmap;
+                eski?.Dispose();
             }
             catch (Exception ex)
             {
