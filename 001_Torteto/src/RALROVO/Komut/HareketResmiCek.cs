@@ -107,7 +107,7 @@ namespace RALROVO.Komut
                 // from the time in the file name by the capture delay. It is drawn 50 px from the
                 // left and 50 px above the bottom edge.
                 Cv2.PutText(src, $"{DateTime.Now:dd.MM.yyyy HH:mm:ss} {(HareketTuru == GirisCikisTuru.Cikis ? "CIKIS" : "GIRIS")}", new OpenCvSharp.Point(50, src.Height - 50), HersheyFonts.HersheySimplex, 1, new Scalar(0, 255, 68), 2);
-                BitmapConverter.ToBitmap(src).Save(hareketResimYolu, System.Drawing.Imaging.ImageFormat.Jpeg);
+                using (var bitmap = BitmapConverter.ToBitmap(src)) bitmap.Save(hareketResimYolu, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
         }
 
@@ -142,7 +142,7 @@ namespace RALROVO.Komut
                                 src[rect] = blurredFace;
                                 // The file is rewritten once per face; with no faces detected the
                                 // file stays unchanged.
-                                BitmapConverter.ToBitmap(src).Save(hareketResimYolu, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                using (var bitmap = BitmapConverter.ToBitmap(src)) bitmap.Save(hareketResimYolu, System.Drawing.Imaging.ImageFormat.Jpeg);
                             }
                         }
                     }
@@ -169,7 +169,7 @@ namespace RALROVO.Komut
                 {
                     // Scaled to 1024 px wide with the aspect ratio kept; for example 1920x1080
                     // becomes 1024x576. Integer division rounds the height down.
-                    frame = frame.Resize(new OpenCvSharp.Size(1024, frame.Height * 1024 / frame.Width));
+                    using (Mat ham = frame) frame = ham.Resize(new OpenCvSharp.Size(1024, ham.Height * 1024 / ham.Width));
                     
                     Bitmap bitmap = BitmapConverter.ToBitmap(frame);
                     var jpegCodec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
