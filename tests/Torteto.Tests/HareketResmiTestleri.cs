@@ -89,7 +89,7 @@ namespace Torteto.Tests
         {
             Sql("merkez", "REPLACE INTO kurumkodlari (KURUMKODU, KURUMID) VALUES (@p0, @p0)", KurumKodu);
             Sql("merkez", "DELETE FROM hareketresmiistekleri WHERE KURUMID = @p0", KurumKodu);
-            Sql("merkez", "INSERT INTO hareketresmiistekleri (KURUMID, TERMINALTURU, RehberId, Zaman, Hareket) VALUES (@p0, 'KT', 77, '2026-12-13 08:30:12', 'Giriş'), (@p0, 'KT', 78, '2026-12-13 08:31:00', 'Çıkış')", KurumKodu);
+            Sql("merkez", "INSERT INTO hareketresmiistekleri (KURUMID, TERMINALTURU, RehberId, Zaman, Hareket) VALUES (@p0, 'KT', 77, '2026-12-13 08:30:12', 'Giriş'), (@p0, 'KT', 78, '2026-12-13 08:31:00', 'Çıkış'), (@p0, 'KT', 77, '2026-12-13 08:30:12', 'Giriş')", KurumKodu);
             string Kapi = Path.Combine(Kok, "stubs", "kapi", "kapi.sh");
             using (var K = Klasor(true, "8554", "8554"))
             {
@@ -106,6 +106,9 @@ namespace Torteto.Tests
                         for (int i = 0; i < 60 && (Dosya(77) == null || Dosya(78) == null); i++) Thread.Sleep(500);
                         Assert.Equal("20261213_083012_77_1.jpg", Dosya(77));
                         Assert.Equal("20261213_083100_78_1.jpg", Dosya(78));
+                        // Aynı resmin ikinci isteği de cevaplanır.
+                        for (int i = 0; i < 20 && Convert.ToInt64(Sql("merkez", "SELECT COUNT(*) FROM hareketresmiistekleri WHERE KURUMID = @p0 AND Dosya IS NULL", KurumKodu)) > 0; i++) Thread.Sleep(500);
+                        Assert.Equal(0L, Convert.ToInt64(Sql("merkez", "SELECT COUNT(*) FROM hareketresmiistekleri WHERE KURUMID = @p0 AND Dosya IS NULL", KurumKodu)));
                         Assert.False(Islem.HasExited);
                     }
                     finally

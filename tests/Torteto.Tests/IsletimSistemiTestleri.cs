@@ -38,7 +38,7 @@ namespace Torteto.Tests
                 var Ortam = new Dictionary<string, string> { ["MONO_IOMAP"] = "all", ["HOME"] = Klasor.Yol };
                 string Pencere = Path.Combine(Klasor.Yol, "Pencereler", "KKKARTOKUYUCU");
                 Directory.CreateDirectory(Pencere);
-                foreach (var Kutu in new[] { "0", "1", "2", "3" }) File.WriteAllText(Path.Combine(Pencere, Kutu), "");
+                foreach (var Kutu in new[] { "1", "2", "3" }) File.WriteAllText(Path.Combine(Pencere, Kutu), "");
 
                 var Durdur = new Timer(_ => File.WriteAllText(Path.Combine(Klasor.Yol, "kc.st"), ""), null, 2500, Timeout.Infinite);
                 Assert.Equal(0, Klasor.Ralrovo("kartokuyucu COM5 MIFARE 3", Ortam: Ortam));
@@ -49,6 +49,12 @@ namespace Torteto.Tests
                 Assert.Equal("0", Degerler["3"]);
                 Assert.True(DateTime.Now - DateTime.ParseExact(Degerler["A3"], "dd.MM.yyyy HH:mm:ss", null) < TimeSpan.FromMinutes(1));
                 Assert.Contains("kc.st dosyası görüldü", Klasor.Log);
+
+                // Metin kutusu olmayan alt pencereler (klasörler) sayılmaz: iki kutulu pencerede 3. kutu yok.
+                File.Delete(Path.Combine(Pencere, "3"));
+                foreach (var Cerceve in new[] { "3", "4" }) Directory.CreateDirectory(Path.Combine(Pencere, Cerceve));
+                Assert.Equal(0, Klasor.Ralrovo("kartokuyucu COM5 MIFARE 3", Ortam: Ortam));
+                Assert.Contains("Kartokuyucu pencere işaretçisi bulunamadı [3]", Klasor.Log);
 
                 File.Delete(Path.Combine(Klasor.Yol, "kc.st"));
                 Directory.Delete(Pencere, true);

@@ -145,7 +145,10 @@ namespace Torteto.Tests
                     Assert.False(File.Exists(Yol(Ad)), Ad);
                 foreach (var Ad in new[] { "YT", "YTa", "LogKC", "240101120000", "Yedek/20200101_000000" })
                     Assert.False(Directory.Exists(Yol(Ad)), Ad);
-                Assert.Equal(0, Bash(@"test ! -e 'C:\/a.tib' -a ! -e 'D:\/b.tib' -a -e 'D:\/Sistem-Full.tib' && rm -r 'C:\' 'D:\'"));
+                Assert.Equal(0, Bash(@"test ! -e 'C:\/a.tib' -a ! -e 'D:\/b.tib' -a -e 'D:\/Sistem-Full.tib' && rm -r 'D:\'"));
+                // D: sürücüsü olmayan makine
+                Assert.Equal(0, Klasor.Ralrovo("temizlikci", Ortam: new Dictionary<string, string> { ["MONO_IOMAP"] = "all" }));
+                Assert.Equal(0, Bash(@"rm -r 'C:\'"));
                 Assert.True(Directory.Exists(Yol("Yedek/" + Yakin)));
                 string Arsiv = Encoding.ASCII.GetString(File.ReadAllBytes(Yol("Log/" + Gun + ".rar")));
                 Assert.StartsWith("PK", Arsiv);

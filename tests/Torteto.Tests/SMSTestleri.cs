@@ -151,9 +151,12 @@ namespace Torteto.Tests
         [Fact]
         public void YoklamadaYalnizGelmeyenlereGiderGecikenCikistaBildirilir()
         {
-            Klasor.Ralrovo("mesajgonder yoklama 770091");
+            Sorgu("vtkapi", "UPDATE yoklama SET GECERLITERMINALLER = '610' WHERE ID = '770091'; INSERT INTO giriscikis (KURUMID, KAYITNO, TARIH, SAAT, GIRISCIKIS, TERMINALNO) VALUES ('7701', '770001', CURDATE(), '00:00:02', 'Giriş', '611')");
+            // Sondaki süre yalnız bildirimi geciktirir, kayıt no sayılmaz.
+            Klasor.Ralrovo("mesajgonder yoklama 770091 00:00:01");
 
-            // 770002 içeride (770001'in üç gün önceki girişi sayılmaz), 770003 izinli, 770004 son hareketi giriş olan yatılı, 770005 yoklamada değil.
+            // 770002 içeride (770001'in üç gün önceki girişi ve bugün yoklamanın terminali olmayan 611'deki girişi sayılmaz),
+            // 770003 izinli, 770004 son hareketi giriş olan yatılı, 770005 yoklamada değil.
             var Gelmeyen = Assert.Single(Gateway());
             Assert.Equal(new[] { "5327700011", "5327700012", "5327700013" }, Gelmeyen.Mesajlar.Keys.OrderBy(N => N));
             Assert.Equal("Ayse 7701@Sabah yoklamasina gelmedi. (1)", Gelmeyen.Mesajlar["5327700011"]);
@@ -167,6 +170,25 @@ namespace Torteto.Tests
             Assert.Contains("[Mesaj: YOKLAMA GECİKENLER Yoklama: 7701@Sabah] 1 kişiye sms gidecek", Klasor.Log);
             Assert.Equal("", SonGelmedigi("770001"));
             Assert.Equal(new[] { "YOKLAMA|770091|610|12", "CIKIS|770001|610|7701" }, Bildirimler());
+        }
+
+        // Her sağlayıcıda farklı metinler (770001'in üç velisi) ve tek metin (770002'nin belirlenen velisi); kısa kullanıcı adı.
+        [Fact]
+        public void TirnakVeSatirSonuTasiyanMetinHerSaglayicidaGecerliJSONOlur()
+        {
+            Sorgu("vtkapi", "UPDATE kurum SET SMSKULLANICIADI = 'kul', HERGIRISSMSICERIK = @p0 WHERE KURUMID = '7701'", "Sayın veli, \"#Öğrenci Adı\"\n\\ girdi.");
+            foreach (var Firma in new[] { "gold", "evyapan", "kobikom" })
+            {
+                Sorgu("vtkapi", "UPDATE kurum SET SMSFIRMA = @p0 WHERE KURUMID = '7701'", Firma);
+                Assert.Equal(0, Klasor.Ralrovo("mesajgonder giris 770001"));
+                Assert.Equal(0, Klasor.Ralrovo("mesajgonder giris 770002"));
+            }
+
+            var Metinler = Sorgu("merkez", "SELECT CONTENT FROM smsgateway WHERE ID > @p0 AND CONTENT LIKE '%53277000%' ORDER BY ID", IlkGateway)
+                .Select(S => ((JContainer)JToken.Parse((string)S[0])).Descendants().OfType<JValue>().Select(V => V.ToString()).ToList()).ToList();
+            Assert.Equal(6, Metinler.Count);
+            for (int i = 0; i < 6; i++)
+                Assert.Contains(i % 2 == 0 ? "Sayin veli, \"Ayse\"\n\\ girdi. (1)" : "Sayin veli, \"Mehmet\"\n\\ girdi. (2)", Metinler[i]);
         }
 
         [Fact]

@@ -123,6 +123,17 @@ namespace Torteto.Tests
             Assert.False(Veritabani.KisiBul("921").SonKatilmadigiYoklamaVar);
         }
 
+        // Kamera kullanıcı adı ve şifresi iso-8859-9 baytlarıyla şifrelenir (XOR sonucu 0x80 ve üstü de olur).
+        [Fact]
+        public void KameraKullaniciAdiVeSifresiCozulur()
+        {
+            var Kripto = new KriptoServisi(Ayarlar.SifrelemeAnahtari);
+            Sorgu($"REPLACE INTO terminalayarlari (TERMINALNO, HAREKET_KAMERASI) VALUES (93, '{{\"giris_kamerasi\":{{\"kullanici_adi\":\"{Kripto.Sifrele("yönetici")}\",\"sifre\":\"{Kripto.Sifrele("çözüm-Ü1")}\"}}}}')");
+            Veritabani.Sifreleme = Kripto;
+            var Kamera = Veritabani.TerminalAyarlariniGetir(93).HareketKamerasi.GirisKamerasi;
+            Assert.Equal(("yönetici", "çözüm-Ü1"), (Kamera.KullaniciAdi, Kamera.Sifre));
+        }
+
         [Fact]
         public void GirisCikisIzinleriSinifinSubeSaatlerindenKurulur()
         {

@@ -145,6 +145,12 @@ namespace Torteto.Tests
                 Assert.DoesNotContain("Duplicate entry", Klasor.Log);
                 Assert.Equal(new[] { "E|re(880001)" }, Isaretler());
                 Assert.DoesNotContain("fotograf-indir", Klasor.Log);
+
+                // Sunucunun rehberi boş dönerse yerel kişiler kalır.
+                Sql("merkez", "DELETE FROM rehber WHERE KURUMID = '8801'");
+                Assert.Equal(0, Klasor.Ralrovo("webdenal WD8801 internet2local resimsiz"));
+                Assert.Contains("Rehber sunucudan boş döndü", Klasor.Log);
+                Assert.Equal(6, Sql(Vt, "SELECT KAYITNO FROM rehber").Count);
             }
         }
 

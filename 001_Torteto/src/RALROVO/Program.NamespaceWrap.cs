@@ -131,8 +131,8 @@ namespace ralrovo {
         }
 
         // For entry/exit kinds args[2] is the phone; for other kinds such as roll call args[2] is
-        // the extra text and the phone is the optional args[3].
-        var Telefon = args[1].InArray(new[] { "giris", "cikis", "ozelizinlegiris", "ozelizinlecikis" }) ? args[2] : args.ElementAtOrDefault(3);
+        // the extra text and the phone is the optional args[3], unless args[3] is the trailing delay.
+        var Telefon = args[1].InArray(new[] { "giris", "cikis", "ozelizinlegiris", "ozelizinlecikis" }) ? args[2] : args.Take(TimeSpan.TryParseExact(args.Last(), @"hh\:mm\:ss", System.Globalization.CultureInfo.InvariantCulture, out _) ? args.Length - 1 : args.Length).ElementAtOrDefault(3);
         Komut = new RALROVO.Komut.SMSGonder(MesajTuru, args[1].InArray(new[] { "giris", "cikis", "ozelizinlegiris", "ozelizinlecikis" }) ? null : args[2], Telefon) {
           Veritabani = Veritabani,
           Kripto = new KriptoServisi(Ayarlar.SifrelemeAnahtari),
@@ -148,7 +148,7 @@ namespace ralrovo {
         RALROVO.Komut.IKomut Bildirim = new RALROVO.Komut.BildirimGonder(
             MesajTuru,
             args[1].InArray(new[] { "giris", "cikis", "ozelizinlegiris", "ozelizinlecikis" }) ? null : args[2],
-            args[1].InArray(new[] { "giris", "cikis", "ozelizinlegiris", "ozelizinlecikis" }) ? args[2] : args.ElementAtOrDefault(3),
+            Telefon,
             Gecikme
             ) {
             Sunucu = Sunucu,
@@ -182,7 +182,7 @@ namespace ralrovo {
           Komut = new RALROVO.Komut.AksKartOkuyucu(args[1], args[3], 250);
           break;
         default:
-          Komut = new RALROVO.Komut.TortetoKartOkuyucu(args[1], args[3], args[2] == "PROXIMITY" ? 250 : 70);
+          Komut = new RALROVO.Komut.TortetoKartOkuyucu(args[1], args[3], args[2].ToUpper() == "PROXIMITY" ? 250 : 70);
           break;
         }
         // Reader logs are written only when general logging is on for this terminal.

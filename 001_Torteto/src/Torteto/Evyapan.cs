@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Text;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Torteto
@@ -31,7 +32,7 @@ namespace Torteto
             string postVeri = "{ \"type\": 1,\"sendingType\": 1,"
                 + $"\"title\": \"{DateTime.Now:yyyy_MM_dd_HH_mm_ss}\","
                 + $"\"sender\": \"{SMSBilgileri.Orjinator}\","
-                + $"\"content\": \"{Mesaj}\","
+                + $"\"content\": {JsonConvert.ToString(Mesaj)},"
                 + $"\"numbers\": [\"{string.Join("\",\"", Alicilar.Select(Alici => Alici.PhoneNumber()))}\"],"
                 + "\"encoding\": 1,\"validity\": 60,\"commercial\": false }";
 
@@ -63,7 +64,7 @@ namespace Torteto
             List<string> MesajListesi = new List<string>();
             foreach (SMSMesaj Guncellenecek in AlicilarVeMesajlar)
             {
-                MesajListesi.Add("{\"nr\":\"" + Guncellenecek.GSMNO.PhoneNumber() + "\", \"msg\":\"" + Guncellenecek.Icerik + "\"}");
+                MesajListesi.Add("{\"nr\":\"" + Guncellenecek.GSMNO.PhoneNumber() + "\", \"msg\":" + JsonConvert.ToString(Guncellenecek.Icerik) + "}");
             }
 
             string postVeri = "{ \"type\": 1,\"sendingType\": 2,\"encoding\": 1,\"validity\": 60,\"commercial\": false,"

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Text;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Torteto
@@ -34,7 +35,7 @@ namespace Torteto
             var Mesajcik = $"\"sdate\": \"{DateTime.Now:yyyyMMddHHmmss}\","
                 + "\"vperiod\":\"48\",\"message\": {\"sender\": \"" + SMSBilgileri.Orjinator + "\",\"gsm\": "
                 + "[\"" + string.Join("\",\"", Alicilar) + "\"],"
-                + "\"text\":\"" + Mesaj + "\",\"utf8\":\"1\" }";
+                + "\"text\":" + JsonConvert.ToString(Mesaj) + ",\"utf8\":\"1\" }";
 
             if (Ayarlar.SMSLoglariniDetayliTut)
                 LogTut("SMS Metni: " + Mesajcik);
@@ -70,7 +71,7 @@ namespace Torteto
             foreach (SMSMesaj Guncellenecek in AlicilarVeMesajlar)
             {
                 MesajListesi.Add("{ \"sender\": \"" + SMSBilgileri.Orjinator + "\","
-                    + "\"text\": \"" + Guncellenecek.Icerik + "\","
+                    + "\"text\": " + JsonConvert.ToString(Guncellenecek.Icerik) + ","
                     + "\"utf8\": \"1\","
                     + "\"gsm\": [\"" + Guncellenecek.GSMNO.PhoneNumber() + "\"] }");
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Torteto.Model;
 
 namespace Torteto
@@ -32,7 +33,7 @@ namespace Torteto
             LogTut($"{Alicilar.Count} adet SMS gönderilecek");
             foreach (string tel in Alicilar)
             {
-                yollanacakMesaj.Add("{ \"from\": \"" + SMSBilgileri.Orjinator + "\", \"to\": \"" + tel.PhoneNumber() + "\", \"sms\": \"" + Mesaj + "\", \"unicode\": \"turkish\" } ");
+                yollanacakMesaj.Add("{ \"from\": \"" + SMSBilgileri.Orjinator + "\", \"to\": \"" + tel.PhoneNumber() + "\", \"sms\": " + JsonConvert.ToString(Mesaj) + ", \"unicode\": \"turkish\" } ");
             }
             string content = "[" + string.Join(", ", yollanacakMesaj) + "]";
             string url = ApiAdresi + "/multiple" + "?action=send-sms&api_key=" + ApiAnahtari;
@@ -73,7 +74,7 @@ namespace Torteto
             LogTut($"{AlicilarVeMesajlar.Count} adet SMS Gönderilecek");
             foreach (SMSMesaj mesaj in AlicilarVeMesajlar)
             {
-                yollanacakMesaj.Add("{ \"from\": \"" + SMSBilgileri.Orjinator + "\", \"to\": \"" + mesaj.GSMNO.PhoneNumber() + "\", \"sms\": \"" + mesaj.Icerik + "\", \"unicode\": \"turkish\" } ");
+                yollanacakMesaj.Add("{ \"from\": \"" + SMSBilgileri.Orjinator + "\", \"to\": \"" + mesaj.GSMNO.PhoneNumber() + "\", \"sms\": " + JsonConvert.ToString(mesaj.Icerik) + ", \"unicode\": \"turkish\" } ");
             }
             string content = "[" + string.Join(", ", yollanacakMesaj) + "]";
             string response = "";

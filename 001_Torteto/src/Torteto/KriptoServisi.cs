@@ -42,7 +42,7 @@ namespace Torteto
                 return "";
 
 
-            Metin = Encoding.UTF8.GetString(Convert.FromBase64String(Metin.Replace("XYZ", "+").Replace("XYA", "=").Replace("XYB", "/")));
+            Metin = Encoding.GetEncoding("iso-8859-9").GetString(Convert.FromBase64String(Metin.Replace("XYZ", "+").Replace("XYA", "=").Replace("XYB", "/")));
             //sifreleme uygulanıyor ve metin dönderiliyor
             return XOREncryption(Metin);
         }

@@ -20,7 +20,7 @@ namespace Torteto
         {
             if (Hata != null)
             {
-                Mesaj += ": " + Hata.Message + ". at line " + string.Join(" > ", Hata.StackTrace.Split('\n').Select(konum => konum.Replace("konum: ", "").Trim()).Reverse());
+                Mesaj += ": " + Hata.Message + ". at line " + string.Join(" > ", (Hata.StackTrace ?? "").Split('\n').Select(konum => konum.Replace("konum: ", "").Trim()).Reverse());
             }
 
             LogYaz(Mesaj, LogKlasoru, "ralrovo");

@@ -119,18 +119,18 @@ namespace Torteto
                     return IntPtr.Zero;
                 }
 
-                if (className.ToString().Trim().IndexOf("TextBox") != 0)
+                if (className.ToString().Trim().IndexOf("TextBox") != -1)
                 {
                     TBNo++;
                 }
 
-                if (!ShortCut)
+                if (!ShortCut && TBNo != TextBoxSirasi)
                 {
                     Ptr = GetWindow(Ptr, GW_HWNDNEXT);
                 }
-            } while (TBNo != TextBoxSirasi);
+            } while (TBNo != TextBoxSirasi && !ShortCut);
 
-            return Ptr;
+            return ShortCut && TBNo == 0 ? IntPtr.Zero : Ptr;
         }
         #endregion
 
@@ -143,7 +143,7 @@ namespace Torteto
             {
                 sk1 = baseRegistryKey.CreateSubKey(yol + "\\" + klasor + "\\" + altKlasor, true);
             }
-            return sk1.GetValue(anahtar).ToString();
+            using (baseRegistryKey) using (sk1) return sk1.GetValue(anahtar)?.ToString();
         }
 
         protected void KitapligaYaz(string klasor, string altKlasor, string anahtar, string deger, RegistryHive topluluk = RegistryHive.CurrentUser, string yol = "Software\\VB and VBA Program Settings")
@@ -154,7 +154,7 @@ namespace Torteto
             {
                 sk1 = baseRegistryKey.CreateSubKey(yol + "\\" + klasor + "\\" + altKlasor, true);
             }
-            sk1.SetValue(anahtar, deger);
+            using (baseRegistryKey) using (sk1) sk1.SetValue(anahtar, deger);
         }
 
         public void KartOkuyucuCalismaZamaniniGuncelle(string PortNo, DateTime Zaman)

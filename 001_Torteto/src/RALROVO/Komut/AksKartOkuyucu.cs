@@ -137,11 +137,10 @@ namespace RALROVO.Komut
                         Console.WriteLine(sonOkunaneleman);
                         if(sonOkunaneleman.Length >= 11)
                         {
-                            // Takes 8 characters starting at index 9. A reply of 11 to 16
-                            // characters passes the length check but makes Substring(0, 8) throw,
-                            // and nothing here catches it.
+                            // Takes up to 8 characters starting at index 9; a reply of 11 to 16
+                            // characters, such as the reader's "RR", gives what is there.
                             sonOkunaneleman = sonOkunaneleman.Substring(9);
-                            sonOkunaneleman = sonOkunaneleman.Substring(0, 8);
+                            sonOkunaneleman = sonOkunaneleman.Substring(0, Math.Min(8, sonOkunaneleman.Length));
                             sonOkunaneleman = sonOkunaneleman.Replace(" ", "");
                             
                             // The text box is checked again just before writing, so a pending

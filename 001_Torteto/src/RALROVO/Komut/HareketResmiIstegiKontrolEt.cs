@@ -59,7 +59,8 @@ namespace RALROVO.Komut
                 }
 
                 // The dictionary is reused, so it is cleared before each round; its keys are file
-                // paths, and a duplicate path would make Add throw.
+                // paths, and a request for a path already listed replaces the earlier one, which
+                // stays unanswered and comes again next round.
                 Resimler.Clear();
                 foreach (GirisCikis hareket in istekler)
                 {
@@ -81,7 +82,7 @@ namespace RALROVO.Komut
                         continue;
                     }
 
-                    Resimler.Add(DosyaYolu, hareket);
+                    Resimler[DosyaYolu] = hareket;
                 }
 
                 if (Resimler.Count == 0)

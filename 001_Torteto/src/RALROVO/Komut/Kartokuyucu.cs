@@ -69,13 +69,12 @@ namespace RALROVO.Komut
             }
         }
 
-        private bool SeriPortVarMi()
+        private bool SeriPortVarMi(int TKO = 0)
         {
             string[] PortListesi = new string[0];
 
-            // TKO is local and reset on each recursive call, so a failing GetPortNames retries
-            // without limit rather than up to three times.
-            int TKO = 0;
+            // TKO counts the tries and is handed to the recursive call, so a failing GetPortNames
+            // is retried up to three times.
             try
             {
                 TKO++;
@@ -86,12 +85,12 @@ namespace RALROVO.Komut
                 if (TKO <= 3)
                 {
                     Thread.Sleep(1000);
-                    return SeriPortVarMi();
+                    return SeriPortVarMi(TKO);
                 }
                 else
                     LogTut("Aktif olan seri portlar okunamadı",ex);
             }
-            // The port name must already be upper case, for example "COM3", to match the system
+            // The port name is compared upper case, for example "com3" as "COM3", with the system
             // list.
             return PortListesi.Contains(PortAdi.ToUpper());
         }

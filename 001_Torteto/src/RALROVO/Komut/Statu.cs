@@ -212,6 +212,7 @@ namespace RALROVO.Komut
             if (Yoklama != null)
             {
                 GonderilecekKisiler.Clear();
+                bool YoklamaKomutu = MesajTuru == MESAJTURU.YOKLAMA;
 
                 if (MesajTuru != MESAJTURU.GECIKENLER)
                 {
@@ -250,7 +251,7 @@ namespace RALROVO.Komut
                         BaslangicSaati = DateTime.Today.Add(Yoklama.BaslangicSaati.Value);
                     }
 
-                    if (MesajTuru == MESAJTURU.YOKLAMA)
+                    if (YoklamaKomutu)
                     {
                         IceridekiKisiler = Veritabani.YoklamaIcinIcerideOlanKisiler(Yoklama);
                     }
@@ -477,9 +478,9 @@ namespace RALROVO.Komut
                 return;
             }
 
-            // Logs the first five and last three characters of the user name. KullaniciAdi needs
-            // at least five characters here, or Substring throws.
-            LogTut("SMB Bilgileri  Firma: " + Kurum.SMSBilgileri.Firma + ", Kullanıcı: " + Kurum.SMSBilgileri.KullaniciAdi.Substring(0, 5) + "***" + Kurum.SMSBilgileri.KullaniciAdi.Substring(Kurum.SMSBilgileri.KullaniciAdi.Length - 3) + ", Şifre: ******, Orjinatör: " + Kurum.SMSBilgileri.Orjinator);
+            // Logs the first five and last three characters of the user name (fewer when it is
+            // shorter).
+            LogTut("SMB Bilgileri  Firma: " + Kurum.SMSBilgileri.Firma + ", Kullanıcı: " + Kurum.SMSBilgileri.KullaniciAdi.Substring(0, Math.Min(5, Kurum.SMSBilgileri.KullaniciAdi.Length)) + "***" + Kurum.SMSBilgileri.KullaniciAdi.Substring(Math.Max(0, Kurum.SMSBilgileri.KullaniciAdi.Length - 3)) + ", Şifre: ******, Orjinatör: " + Kurum.SMSBilgileri.Orjinator);
 
             List<SMSMesaj> MesajPaket = new List<SMSMesaj>();
 

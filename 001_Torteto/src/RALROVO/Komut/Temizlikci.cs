@@ -54,7 +54,8 @@ namespace RALROVO.Komut
             }
 
             // On D: only images whose name lacks "full" (case-insensitive) are removed, so full
-            // images survive.
+            // images survive. A machine without a D: drive (or without media in it) skips this.
+            if (!Directory.Exists(@"D:\")) return;
             foreach (var dosyaYolu in Directory.GetFiles(@"D:\", "*.tib"))
             {
                 if (!Path.GetFileNameWithoutExtension(dosyaYolu).ToLower().Contains("full"))

@@ -18,8 +18,8 @@ namespace RALROVO.Komut
 
         public TortetoKartOkuyucu(string portAdi, string comKontrol, int uykuSuresi)
         {
-            // Input without a prefix becomes lower case "com5", which the upper-case port list in
-            // SeriPortVarMi does not match.
+            // Input without a prefix becomes lower case "com5"; SeriPortVarMi upper-cases it to
+            // match the port list.
             PortAdi = portAdi.ToLower().StartsWith("com") ? portAdi.ToUpper() : "com" + portAdi;
             // COMKontrol is kept as a bare number because it is parsed with int.Parse to locate
             // the window text box.

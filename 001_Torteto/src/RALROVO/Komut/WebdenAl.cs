@@ -501,15 +501,14 @@ namespace RALROVO.Komut
 
             List<Kisi> rehber = Sunucu.Rehber(KurumID);
 
-            // The table is emptied before the count check. An empty reply from the server
-            // therefore leaves the terminal with no people.
-            Veritabani.RehberiTemizle();
-
+            // An empty reply from the server leaves the local people as they are.
             if (rehber.Count == 0)
             {
                 LogTut("Rehber sunucudan boş döndü");
                 return;
             }
+
+            Veritabani.RehberiTemizle();
 
             rehber = rehber.Where(Kisi =>
             {
