@@ -35,7 +35,7 @@ GRANT ALL PRIVILEGES ON merkez.* TO 'ralrovo'@'localhost';
 GRANT ALL PRIVILEGES ON merkez.* TO 'ralrovo'@'127.0.0.1';
 FLUSH PRIVILEGES;
 SQL
-[ -f 001_Torteto/sql/vtkapi.sql ] && mysql -u root vtkapi < 001_Torteto/sql/vtkapi.sql
+[ -f Torteto/sql/vtkapi.sql ] && mysql -u root vtkapi < Torteto/sql/vtkapi.sql
 for S in stubs/*/merkez.sql; do [ -f "$S" ] && mysql -u root merkez < "$S"; done
 
 # Xvfb: karekod.exe'nin penceresi için

@@ -20,7 +20,7 @@ namespace Torteto.Tests
 
         public ProgramKlasoru(bool terminalIni = true, string tur = "KT", string vt = "vtkapi")
         {
-            string Cikti = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "001_Torteto", "src", "RALROVO", "bin", "Debug"));
+            string Cikti = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "Torteto", "src", "RALROVO", "bin", "Debug"));
             Yol = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProgramKlasorleri", Path.GetRandomFileName());
             Directory.CreateDirectory(Yol);
             var Dosyalar = Directory.GetFiles(Cikti).Where(D => Path.GetFileName(D) != "terminal.ini" && Path.GetFileName(D) != "kc.st");

@@ -18,10 +18,10 @@ namespace Torteto.Tests
         static readonly Lazy<bool> Kuruldu = new Lazy<bool>(() =>
         {
             string Klasor = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(Klasor, "001_Torteto", "sql", "vtkapi.sql"))) Klasor = Path.GetDirectoryName(Klasor);
+            while (!File.Exists(Path.Combine(Klasor, "Torteto", "sql", "vtkapi.sql"))) Klasor = Path.GetDirectoryName(Klasor);
             Mysql("DROP DATABASE IF EXISTS " + Vt + "; CREATE DATABASE " + Vt + " CHARACTER SET utf8mb4 COLLATE utf8mb4_turkish_ci; " +
                   "GRANT ALL ON " + Vt + ".* TO 'ralrovo'@'localhost'; GRANT ALL ON " + Vt + ".* TO 'ralrovo'@'127.0.0.1';");
-            Mysql("USE " + Vt + "; " + File.ReadAllText(Path.Combine(Klasor, "001_Torteto", "sql", "vtkapi.sql")));
+            Mysql("USE " + Vt + "; " + File.ReadAllText(Path.Combine(Klasor, "Torteto", "sql", "vtkapi.sql")));
             return true;
         });
 

@@ -21,13 +21,13 @@ namespace Torteto.Tests
         {
             var Islem = Process.Start(new ProcessStartInfo("mysql", "-u root") { RedirectStandardInput = true, UseShellExecute = false });
             Islem.StandardInput.Write($"DROP DATABASE IF EXISTS {Vt}; CREATE DATABASE {Vt} CHARACTER SET utf8mb4 COLLATE utf8mb4_turkish_ci; " +
-                $"GRANT ALL ON {Vt}.* TO 'ralrovo'@'localhost'; GRANT ALL ON {Vt}.* TO 'ralrovo'@'127.0.0.1'; USE {Vt}; " + File.ReadAllText(Path.Combine(Kok, "001_Torteto", "sql", "vtkapi.sql")));
+                $"GRANT ALL ON {Vt}.* TO 'ralrovo'@'localhost'; GRANT ALL ON {Vt}.* TO 'ralrovo'@'127.0.0.1'; USE {Vt}; " + File.ReadAllText(Path.Combine(Kok, "Torteto", "sql", "vtkapi.sql")));
             Islem.StandardInput.Close();
             Islem.WaitForExit();
             return Islem.ExitCode == 0;
         });
 
-        static string Kokbul(string Klasor) => File.Exists(Path.Combine(Klasor, "001_Torteto", "sql", "vtkapi.sql")) ? Klasor : Kokbul(Path.GetDirectoryName(Klasor));
+        static string Kokbul(string Klasor) => File.Exists(Path.Combine(Klasor, "Torteto", "sql", "vtkapi.sql")) ? Klasor : Kokbul(Path.GetDirectoryName(Klasor));
 
         static List<string> Sql(string Db, string Metin)
         {

@@ -10,7 +10,7 @@ using Torteto.Model;
 namespace Torteto
 {
     /// <summary>
-    /// Yerel kapı veritabanı (MariaDB, şeması 001_Torteto/sql/vtkapi.sql). Her çağrı kendi bağlantısını açar;
+    /// Yerel kapı veritabanı (MariaDB, şeması Torteto/sql/vtkapi.sql). Her çağrı kendi bağlantısını açar;
     /// hatalar loglanır, çağırana false / null / boş liste döner.
     /// </summary>
     public class VeritabaniServisi : IDisposable
