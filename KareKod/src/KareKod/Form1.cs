@@ -127,8 +127,8 @@ namespace KareKod
                 FilterInfoCollection = new FilterInfoCollection(FilterCategory.VideoInputDevice);
                 for (int i = 0; i < FilterInfoCollection.Count; i++)
                 {
-                    var basemiker = FilterInfoCollection[i].MonikerString.Split('&');
-                    if (basemiker.Length > 3 && basemiker[3].Length >= 3 && (basemiker[3].ToUpper() == kamera || basemiker[3] == kamera))
+                    var monikerParcalari = FilterInfoCollection[i].MonikerString.Split('&');
+                    if (monikerParcalari.Length > 3 && monikerParcalari[3].Length >= 3 && (monikerParcalari[3].ToUpper() == kamera || monikerParcalari[3] == kamera))
                     {
                         CaptureDevice = new VideoCaptureDevice(FilterInfoCollection[i].MonikerString);
                         CaptureDevice.NewFrame += Kamera1_NewFrame;
@@ -190,13 +190,13 @@ namespace KareKod
                     else
                         resPoints1 = result.ResultPoints;
 
-                    string tgt = result.ToString().Trim();
+                    string okunanKod = result.ToString().Trim();
 
-                    if (tgt != qrCode)
+                    if (okunanKod != qrCode)
                     {
-                        qrCode = tgt;
+                        qrCode = okunanKod;
 
-                        Console.WriteLine("kamera1 " + tgt);
+                        Console.WriteLine("kamera1 " + okunanKod);
                         Log.LogTut("kamera1 karekod okundu: " + qrCode);
                         using (Process process = new Process())
                         {
@@ -204,7 +204,7 @@ namespace KareKod
                             process.StartInfo.CreateNoWindow = true;
 
                             process.StartInfo.FileName = Path.Combine(AppContext.BaseDirectory, "ralrovo.exe");
-                            process.StartInfo.Arguments = "karekod " + KomutSatiriArgumani(tgt) + " " + KomutSatiriArgumani(kamera.ToUpper());
+                            process.StartInfo.Arguments = "karekod " + KomutSatiriArgumani(okunanKod) + " " + KomutSatiriArgumani(kamera.ToUpper());
                             process.Start();
                         }
                     }

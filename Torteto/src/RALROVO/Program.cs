@@ -16,11 +16,10 @@ namespace ralrovo {
 
       var Bilgisayar = new BilgisayarServisi(Ayarlar.AlpemixDosyasi);
       var Sunucu = new SunucuServisi(Ayarlar.SQLPHPURL, new KriptoServisi(Ayarlar.SifrelemeAnahtari));
-      var VeritabaniSunucu = Uygulama.VeritabaniKlasoru;
       // A UNC database folder such as \\srv\share yields host "srv" (text between the leading \\
       // and the next \); a local path connects to localhost. A UNC path with no further backslash
       // makes IndexOf return -1 and Substring throw.
-      var Veritabani = new VeritabaniServisi(VeritabaniSunucu.Contains(@"\\") ? VeritabaniSunucu.Substring(2, VeritabaniSunucu.IndexOf(@"\", 2) - 2) : "localhost", Ayarlar.VeritabaniAdi, Ayarlar.VeritabaniKullaniciAdi, Ayarlar.VeritabaniSifre, Uygulama.VeritabaniKlasoru);
+      var Veritabani = new VeritabaniServisi(Uygulama.VeritabaniKlasoru.Contains(@"\\") ? Uygulama.VeritabaniKlasoru.Substring(2, Uygulama.VeritabaniKlasoru.IndexOf(@"\", 2) - 2) : "localhost", Ayarlar.VeritabaniAdi, Ayarlar.VeritabaniKullaniciAdi, Ayarlar.VeritabaniSifre, Uygulama.VeritabaniKlasoru);
 
       // Logging is switched on per terminal from the database, so Log stays null otherwise and
       // every log call below must use ?. or a null check.
@@ -199,12 +198,12 @@ namespace ralrovo {
           Veritabani = Veritabani,
           Uygulama = Uygulama,
           OgrenciResmiSunucuYolu = Ayarlar.OgrenciResmiURL,
-          OgrenciResmiKlasoru = Path.Combine(VeritabaniSunucu, "Fotograflar")
+          OgrenciResmiKlasoru = Path.Combine(Uygulama.VeritabaniKlasoru, "Fotograflar")
         } : new RALROVO.Komut.FotografIndir() {
           Veritabani = Veritabani,
           Uygulama = Uygulama,
           OgrenciResmiSunucuYolu = Ayarlar.OgrenciResmiURL,
-          OgrenciResmiKlasoru = Path.Combine(VeritabaniSunucu, "Fotograflar")
+          OgrenciResmiKlasoru = Path.Combine(Uygulama.VeritabaniKlasoru, "Fotograflar")
         };
         break;
       case "statusonline":

@@ -60,7 +60,7 @@ namespace RALROVO.Komut
 
         protected override void SeriPortOku()
         {
-            int KO = 0;
+            int PortDurumu = 0;
             byte[] okumaKomutu = new byte[8] { 0x02, 0xff, 0x96, 0x04, 0x0b, 0x36, 0x34, 0x03 };
             while (SeriPortVar)
             {
@@ -88,7 +88,7 @@ namespace RALROVO.Komut
                     {
                         LogTutKC("Seri port, okuma işlemi için açılamadı [" + PortAdi + "]", ex);
                     }
-                KO = SeriPort.IsOpen ? 1 : 0;
+                PortDurumu = SeriPort.IsOpen ? 1 : 0;
                 string sonOkunaneleman = "";
                 if (SeriPort.IsOpen)
                 {
@@ -101,23 +101,23 @@ namespace RALROVO.Komut
                     catch (Exception ex)
                     {
                         LogTutKC("Seri porta oku emri verilemedi [" + PortAdi + "]", ex);
-                        KO = 0;
+                        PortDurumu = 0;
                     }
                     // Waits for the reader to answer before taking whatever bytes have arrived; a
                     // reply arriving later is missed.
                     Thread.Sleep(UykuSuresi);
                     try
                     {
-                        byte[] outEvmResult = new byte[SeriPort.BytesToRead];
-                        SeriPort.Read(outEvmResult, 0, outEvmResult.Length);
-                        sonOkunaneleman = Encoding.Default.GetString(outEvmResult);
+                        byte[] okunanBaytlar = new byte[SeriPort.BytesToRead];
+                        SeriPort.Read(okunanBaytlar, 0, okunanBaytlar.Length);
+                        sonOkunaneleman = Encoding.Default.GetString(okunanBaytlar);
 
                         
                     }
                     catch (Exception ex)
                     {
                         LogTutKC("Seri port okunamadı [" + PortAdi + "]", ex);
-                        KO = 1;
+                        PortDurumu = 1;
                     }
                     try
                     {
@@ -126,9 +126,9 @@ namespace RALROVO.Komut
                     catch (Exception ex)
                     {
                         LogTutKC("Seri port, okuma işlemi ardından kapatılamadı [" + PortAdi + "]", ex);
-                        KO = 1;
+                        PortDurumu = 1;
                     }
-                    KO = sonOkunaneleman != "" ? 2 : KO;
+                    PortDurumu = sonOkunaneleman != "" ? 2 : PortDurumu;
                     // An identical reply is ignored, so a card resting on the reader is not
                     // reported again; in test mode every reply is handled.
                     if (SonOkunanDeger != sonOkunaneleman || TestModu)
@@ -160,7 +160,7 @@ namespace RALROVO.Komut
                         }
                     }
                 }
-                IsletimSistemi?.KartOkuyucuPortDurumunuGuncelle(COMKontrol, KO.ToString());
+                IsletimSistemi?.KartOkuyucuPortDurumunuGuncelle(COMKontrol, PortDurumu.ToString());
                 Thread.Sleep(UykuSuresi);
             }
             SeriPort.Close();

@@ -54,10 +54,10 @@ namespace RALROVO.Komut
                     break;
                 }
                 LogTutKC("Seri port bulunamadı: " + PortAdi);
-                foreach (string sanielCom in SanalCOM)
+                foreach (string sanalCom in SanalCOM)
                 {
-                    IsletimSistemi?.KartOkuyucuCalismaZamaniniGuncelle(sanielCom.ToLower().Replace("com", "").Trim(), DateTime.Now);
-                    IsletimSistemi?.KartOkuyucuPortDurumunuGuncelle(sanielCom.ToLower().Replace("com", "").Trim(), "0");
+                    IsletimSistemi?.KartOkuyucuCalismaZamaniniGuncelle(sanalCom.ToLower().Replace("com", "").Trim(), DateTime.Now);
+                    IsletimSistemi?.KartOkuyucuPortDurumunuGuncelle(sanalCom.ToLower().Replace("com", "").Trim(), "0");
                 }
                 Thread.Sleep(1000);
             }
@@ -69,23 +69,23 @@ namespace RALROVO.Komut
             }
         }
 
-        private bool SeriPortVarMi(int TKO = 0)
+        private bool SeriPortVarMi(int Deneme = 0)
         {
             string[] PortListesi = new string[0];
 
-            // TKO counts the tries and is handed to the recursive call, so a failing GetPortNames
-            // is retried up to three times.
+            // Deneme counts the tries and is handed to the recursive call, so a failing
+            // GetPortNames is retried up to three times.
             try
             {
-                TKO++;
+                Deneme++;
                 PortListesi = SerialPort.GetPortNames();
             }
             catch (Exception ex)
             {
-                if (TKO <= 3)
+                if (Deneme <= 3)
                 {
                     Thread.Sleep(1000);
-                    return SeriPortVarMi(TKO);
+                    return SeriPortVarMi(Deneme);
                 }
                 else
                     LogTut("Aktif olan seri portlar okunamadı",ex);

@@ -375,7 +375,7 @@ namespace RALROVO.Komut
 
             foreach (Kisi K in GonderilecekKisiler)
             {
-                Tuple<String, String> Anne = null;
+                Tuple<String, String> SeciliVeli = null;
                 Dictionary<String, String> Veliler = new Dictionary<String, String>();
 
                 // Each contact with the SMS flag and a phone number gets a filled-in copy of the
@@ -389,11 +389,11 @@ namespace RALROVO.Komut
                     Temp = Temp.ReplaceForSMS();
                     Temp += " (2)";
 
-                    // The contact matching the designated guardian goes into Anne. If it is set,
-                    // only that guardian is messaged and Veliler is ignored.
+                    // The contact matching the designated guardian goes into SeciliVeli. If it is
+                    // set, only that guardian is messaged and Veliler is ignored.
                     if (K.Veli == "ANNE")
                     {
-                        Anne = new Tuple<String, String>(K.AnneCeptelefonu.PhoneNumber(), Temp);
+                        SeciliVeli = new Tuple<String, String>(K.AnneCeptelefonu.PhoneNumber(), Temp);
                     }
                     else
                     {
@@ -416,7 +416,7 @@ namespace RALROVO.Komut
 
                     if (K.Veli == "BABA")
                     {
-                        Anne = new Tuple<String, String>(K.BabaCeptelefonu.PhoneNumber(), Temp);
+                        SeciliVeli = new Tuple<String, String>(K.BabaCeptelefonu.PhoneNumber(), Temp);
                     }
                     else
                     {
@@ -440,7 +440,7 @@ namespace RALROVO.Komut
                     // case-insensitively through ToUpperAll.
                     if (K.Veli.ToUpperAll() == K.UcuncuSahisYakinlik.ToUpperAll())
                     {
-                        Anne = new Tuple<String, String>(K.UcuncuSahisCeptelefonu.PhoneNumber(), Temp);
+                        SeciliVeli = new Tuple<String, String>(K.UcuncuSahisCeptelefonu.PhoneNumber(), Temp);
                     }
                     else
                     {
@@ -453,15 +453,15 @@ namespace RALROVO.Komut
 
                 // Logs and skips a person with no usable contact. The other people are still
                 // processed.
-                if (Anne == null && Veliler.Count == 0)
+                if (SeciliVeli == null && Veliler.Count == 0)
                 {
                     LogTut(K.Adi + " " + K.Soyadi + " (" + (K.Personel ? "Personel: " + K.Sinifi : "Öğrenci: " + K.Numarasi) + ") için SMS oluşturulamadı [Veli: " + K.Veli.ToUpperAll() + "]");
                     continue;
                 }
 
-                if (Anne != null)
+                if (SeciliVeli != null)
                 {
-                    SMSler.Add(new SMSMesaj { KayitNo = K.KayitNo, GSMNO = Anne.Item1, Icerik = Anne.Item2 });
+                    SMSler.Add(new SMSMesaj { KayitNo = K.KayitNo, GSMNO = SeciliVeli.Item1, Icerik = SeciliVeli.Item2 });
                 }
                 else
                 {

@@ -37,10 +37,10 @@ namespace RALROVO.Komut
             EskiMDBYedekleriniSil();
             LogKayitlariniSil();
             YedekKlasorundekiEskiExeYedekleriniSil();
-            HataliAcronisDoyalariniSil();
+            HataliAcronisDosyalariniSil();
         }
 
-        private void HataliAcronisDoyalariniSil()
+        private void HataliAcronisDosyalariniSil()
         {
             // Every .tib file in the root of C: is removed, with no name check.
             foreach (var dosyaYolu in Directory.GetFiles(@"C:\", "*.tib"))

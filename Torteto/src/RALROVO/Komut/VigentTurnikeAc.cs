@@ -12,22 +12,22 @@ namespace RALROVO.Komut
     class VigentTurnikeAc : Komut
     {
         private readonly string PortAdi;
-        private readonly int ComKontrol;
+        private readonly int Adres;
         private SerialPort SeriPort;
         private byte[] TurnikeAcEmri;
 
-        public VigentTurnikeAc(string portAdi, int comKontrol)
+        public VigentTurnikeAc(string portAdi, int adres)
         {
             PortAdi = portAdi;
-            ComKontrol = comKontrol;
+            Adres = adres;
             // ReceivedBytesThreshold keeps its default of 1: Mono's setter throws NotImplementedException.
             SeriPort = new SerialPort() { PortName = PortAdi, BaudRate = 115200, Parity = Parity.None, StopBits = StopBits.One, DataBits = 8, Handshake = Handshake.None };
             // Byte 7 starts at zero and only addresses 0x96 to 0x9D get a value from the switch;
             // any other address sends zero there.
-            TurnikeAcEmri = new byte[] { 0x02, 0xff, (byte)comKontrol, 0x05, 0x11, 0x2b, 0x35, 0x00, 0x03 };
+            TurnikeAcEmri = new byte[] { 0x02, 0xff, (byte)adres, 0x05, 0x11, 0x2b, 0x35, 0x00, 0x03 };
             // Matches on the uppercase hex form of the address, e.g. 150 gives "96" and 154 gives
             // "9A".
-            switch (comKontrol.ToString("X"))
+            switch (adres.ToString("X"))
             {
                 case "96":
                     TurnikeAcEmri[7] = 0x34;
@@ -58,7 +58,7 @@ namespace RALROVO.Komut
 
         public override void Calistir()
         {
-            LogTut(PortAdi + " - " + ComKontrol.ToString());
+            LogTut(PortAdi + " - " + Adres.ToString());
             // Closing first makes every run start from a freshly opened port.
             if (SeriPort.IsOpen)
             {

@@ -108,7 +108,7 @@ namespace RALROVO.Komut
             // them.
             KurumBilgileriniYenile();
             GrupBilgileriniYenile();
-            GrupAyrinntiBilgileriniYenile();
+            GrupAyrintiBilgileriniYenile();
             GrupEslesmeBilgileriniYenile();
             YoklamaEslesmeBilgileriniYenile();
             IzinBilgileriniYenile();
@@ -691,7 +691,7 @@ namespace RALROVO.Komut
             }
         }
 
-        private void GrupAyrinntiBilgileriniYenile()
+        private void GrupAyrintiBilgileriniYenile()
         {
             if (Degisiklikler.Values.Any(t => t.Contains("kk_grupayrinti")) || TumunuSenkronizeEt)
             {
