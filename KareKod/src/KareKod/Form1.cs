@@ -103,7 +103,7 @@ namespace KareKod
                 {
                     if (param.Length >= 2)
                     {
-                        kamera = param[1].ToString();
+                        kamera = param[1];
                     }
                     pictureBoxQR.Visible = false;
                     KameraAc();
@@ -153,7 +153,7 @@ namespace KareKod
                 if (CaptureDevice == null)
                 {
                     Log.LogTut("Kamera bulunamadı: ");
-                    ((Label)this.Controls["labelKamera1Hata"]).Visible = true;
+                    labelKamera1Hata.Visible = true;
                     Veritabani.HatalariGuncelle("Kamera [" + kamera + "] bağlı değil");
                 }
             }

@@ -46,19 +46,15 @@ namespace ralrovo {
       /* Uygulama adını değiştirerek başlatmak */
 
       if (Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName) == "hareket-resmi-kontrol.exe") {
-        var Yeni = new String[args.Length];
-        Array.Copy(args, 0, Yeni, 0, args.Length);
         // Only the first original argument is kept; any further ones are dropped.
-        args = (Yeni.Length > 0) ? new string[] {
+        args = (args.Length > 0) ? new string[] {
           "hareket-resmi-kontrolu",
-          Yeni[0]
+          args[0]
         } : new string[] { "hareket-resmi-kontrolu" };
       }
 
       if (Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName) == "status.exe") {
-        var Yeni = new String[args.Length];
-        Array.Copy(args, 0, Yeni, 0, args.Length);
-        args = Yeni.Length != 0 ? new string[] { "status", Yeni[0] } : new string[] { "status" };
+        args = args.Length != 0 ? new string[] { "status", args[0] } : new string[] { "status" };
       }
 
       if (Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName) == "fotograf-indir.exe") {

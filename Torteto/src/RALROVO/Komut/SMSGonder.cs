@@ -345,7 +345,7 @@ namespace RALROVO.Komut
                     // is a percentage of the people in the roll call. For example, with 200 people
                     // and SMSEngeli 30 the limit is 60, so 60 or more recipients blocks the whole
                     // send.
-                    if ((float)GonderilecekKisiler.Count >= (float)YoklamadakiKisiler.Count * ((float?)Yoklama?.SMSEngeli / 100))
+                    if (GonderilecekKisiler.Count >= YoklamadakiKisiler.Count * ((float?)Yoklama?.SMSEngeli / 100))
                     {
                         SMSLog += String.Format(", engellendi. SMS Engeli: {0}", Yoklama?.SMSEngeli);
 

@@ -85,14 +85,12 @@ namespace RALROVO.Komut
                     && DateTime.TryParse(klasorAdi.Substring(0, 4) + "." + klasorAdi.Substring(4, 2) + "." + klasorAdi.Substring(6, 2), out DateTime kayitTarihi)
                     && (DateTime.Today - kayitTarihi.Date).TotalDays > 3)
                 {
-                    // altKlasor is already a full path, so Combine returns it unchanged.
-                    var tamYol = Path.Combine(YedekKlasoru, altKlasor);
                     try
                     {
-                        Directory.Delete(tamYol, true);
-                        LogTut($"{tamYol} klasörü son 3 günün yedeği olmadığı için [{kayitTarihi:dd.MM.yyyy} - {(DateTime.Today - kayitTarihi.Date).TotalDays} Gün] silindi");
+                        Directory.Delete(altKlasor, true);
+                        LogTut($"{altKlasor} klasörü son 3 günün yedeği olmadığı için [{kayitTarihi:dd.MM.yyyy} - {(DateTime.Today - kayitTarihi.Date).TotalDays} Gün] silindi");
                     }
-                    catch (Exception ex) { LogTut($"{tamYol} klasörü silinirken hata oluştu", ex); }
+                    catch (Exception ex) { LogTut($"{altKlasor} klasörü silinirken hata oluştu", ex); }
                 }
             }
         }
@@ -105,11 +103,8 @@ namespace RALROVO.Komut
                 var logKlasoru = Path.Combine(AppContext.BaseDirectory, klasorIsmi);
                 if (Directory.Exists(logKlasoru))
                 {
-                    foreach (var dosya in Directory.GetFiles(logKlasoru))
+                    foreach (var dosyaYolu in Directory.GetFiles(logKlasoru))
                     {
-                        // GetFiles returns full paths, so this Combine leaves the path unchanged.
-                        var dosyaYolu = Path.Combine(logKlasoru, dosya);
-
                         // Underscore-prefixed files are deleted regardless of age; files whose
                         // name is not a date are never touched.
                         if (Path.GetFileName(dosyaYolu).StartsWith("_"))

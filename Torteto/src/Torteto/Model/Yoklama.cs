@@ -138,22 +138,18 @@ namespace Torteto.Model
             }
             // An unparsable or empty BASLANGIC leaves BaslangicSaati null, which BaslangicSaatiVar
             // reports as "no start time", not midnight.
-            TimeSpan? BasSaati = null;
             TimeSpan kayitBasSaati;
             if (TimeSpan.TryParse(Kayit.GetString("BASLANGIC", ""), out kayitBasSaati))
             {
-                BasSaati = kayitBasSaati;
+                olusanYoklama.BaslangicSaati = kayitBasSaati;
             }
-            olusanYoklama.BaslangicSaati = BasSaati;
 
             // BITIS falls back to TimeSpan.Zero, so a missing end time reads the same as midnight.
-            TimeSpan BitSaati = TimeSpan.Zero;
             TimeSpan kayitBitSaati;
             if (TimeSpan.TryParse(Kayit.GetString("BITIS", ""),out kayitBitSaati))
             {
-                BitSaati = kayitBitSaati;
+                olusanYoklama.BitisSaati = kayitBitSaati;
             }
-            olusanYoklama.BitisSaati = BitSaati;
 
             // Unparsable leave bounds keep their default 0, which EvciBaslangicSaatiVar and
             // EvciBitisSaatiVar treat as unset.
