@@ -7,6 +7,9 @@ using System.Text;
 using MySqlConnector;
 using Xunit;
 
+// Testler sırayla: Mono, bir test süreç başlatırken başka bir testin iş parçacığı çalışıyorsa arada SIGSEGV ile çöküyor.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Torteto.Tests
 {
     /// <summary>
